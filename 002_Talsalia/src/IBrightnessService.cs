@@ -1,0 +1,7 @@
+namespace Talsalia
+{
+    public interface IBrightnessService
+    {
+        void SetBrightness(float factor);
+    }
+}

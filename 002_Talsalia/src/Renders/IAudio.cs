@@ -1,0 +1,7 @@
+namespace Talsalia.Renders
+{
+    public interface IAudio
+    {
+        void PlayAudioFile(string fileName);
+    }
+}

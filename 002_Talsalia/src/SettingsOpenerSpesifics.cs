@@ -1,0 +1,7 @@
+namespace Talsalia
+{
+    public interface SettingsOpenerSpesifics
+    {
+        void OpenSettings();
+    }
+}
