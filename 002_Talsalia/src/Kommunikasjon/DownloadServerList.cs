@@ -8,9 +8,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using System.Threading.Tasks;
-using Talsalia.Sider;
-using Talsalia.Komponenter;
-using Talsalia.Kommunikasjon.KvikkMelding;
 
 namespace Talsalia.Kommunikasjon
 {

@@ -1,5 +1,3 @@
-using Talsalia.UI.Base;
-using Talsalia.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;

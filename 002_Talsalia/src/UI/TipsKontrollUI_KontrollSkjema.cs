@@ -8,7 +8,6 @@ using Rg.Plugins.Popup.Services;
 using Plugin.Media;
 using Plugin.Geolocator;
 using Plugin.Media.Abstractions;
-using Talsalia.CustomUI;
 using Xamarin.Essentials;
 using Talsalia;
 

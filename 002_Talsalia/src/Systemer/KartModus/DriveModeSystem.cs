@@ -8,7 +8,6 @@ using Talsalia.UI;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Plugin.SimpleAudioPlayer;
-using Talsalia.Setup;
 using Acr.UserDialogs;
 using Plugin.InAppBilling;
 using System.Net.Http;
