@@ -87,7 +87,7 @@ namespace Talsalia
                          Icon = Talsalia.Globals.SettBilde("image_present.png"),
                          Command = new Xamarin.Forms.Command(async () =>
                          {
-                             await nKontrollUI.Navigation.PushAsync(new Talsalia.UI.VisFullscreenUI(imageUrl: platebilde, source: "Bilde fra kontroll", allowVend: false));
+                             await nKontrollUI.Navigation.PushAsync(new Talsalia.UI.VisFullscreenUI(url: platebilde, regnr: "Bilde fra kontroll", upload: false));
                          })
                      });
                  }

@@ -20,7 +20,7 @@ namespace Talsalia
                 // Width follows the item's Bredde, so rows without a tick status (Bredde set to 40
                 // in AddItem) can widen the icon beyond the 30 set here.
                 TapImage.SetBinding(Image.SourceProperty, "ImageSource");
-                TapImage.SetBinding(WidthProperty, "Bredde");
+                TapImage.SetBinding(VisualElement.WidthRequestProperty, "Bredde");
 
             Label NameText = new Label
             {

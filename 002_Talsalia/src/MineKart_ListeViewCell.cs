@@ -21,7 +21,7 @@ namespace Talsalia
                 TapImage.SetBinding(Image.SourceProperty, "ImageSource");
                 // Icon width follows the item's Bredde value and overrides the 40 set above once
                 // bound.
-                TapImage.SetBinding(WidthProperty, "Bredde");
+                TapImage.SetBinding(VisualElement.WidthRequestProperty, "Bredde");
 
             var NameText = new Label
             {

@@ -262,15 +262,15 @@ namespace Talsalia
                     {
                         // Rows 0 and 1 use fixed check images and localised names whatever the
                         // server sent in fields 1 and 2.
-                        KommuneVarslingerData.AddItem(bilde: "checkon_fixed.png", navn: i18n.Tekst("SELECT_ALL"), kommune_id: Convert.ToInt32(info[0]), svar: info[3], toggleAll: true);
+                        KommuneVarslingerData.AddItem(img: "checkon_fixed.png", Name: i18n.Tekst("SELECT_ALL"), kontroller_id: Convert.ToInt32(info[0]), paameldt: info[3], fylke: true);
                     }
                     else if (counter == 1)
                     {
-                        KommuneVarslingerData.AddItem(bilde: "checkoff_fixed.png", navn: i18n.Tekst("REMOVE_ALL"), kommune_id: Convert.ToInt32(info[0]), svar: info[3], toggleAll: false);
+                        KommuneVarslingerData.AddItem(img: "checkoff_fixed.png", Name: i18n.Tekst("REMOVE_ALL"), kontroller_id: Convert.ToInt32(info[0]), paameldt: info[3], fylke: false);
                     }
                     else
                     {
-                        KommuneVarslingerData.AddItem(bilde: info[1], navn: info[2], kommune_id: Convert.ToInt32(info[0]), svar: info[3]);
+                        KommuneVarslingerData.AddItem(img: info[1], Name: info[2], kontroller_id: Convert.ToInt32(info[0]), paameldt: info[3]);
                     }
 
                     counter++;
@@ -403,7 +403,7 @@ namespace Talsalia
                 foreach (string y in fylke)
                 {
                     string[] info = y.Split('|');
-                    FylkeVarslingerData.AddItem(bilde: info[1], navn: info[2], fylke_id: Convert.ToInt32(info[0]));
+                    FylkeVarslingerData.AddItem(img: info[1], Name: info[2], kontroller_id: Convert.ToInt32(info[0]));
                 }
 
                 LasteIndikator.SkjulIndikator();

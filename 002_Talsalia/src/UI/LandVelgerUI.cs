@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using static Talsalia.KartLogic;
 
 namespace Talsalia.UI
 {
