@@ -3,6 +3,7 @@
 // tab. Container pages pass it on to their current page themselves.
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
@@ -34,10 +35,14 @@ namespace TalsaliaHost
 
         static bool Visible(Page page) => Screen.Chain(false).Contains(page);
 
-        static void Watch(Page page)
+        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
+        public static void Watch(Page page)
         {
             if (!watched.Add(page))
                 return;
+            // A renderer enables a page once it is shown; its alerts and action sheets wait till then.
+            platformEnabled.SetValue(page, true);
             if (page is NavigationPage nav)
             {
                 nav.Pushed += (s, e) => { if (Visible(nav)) { nav.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault()?.SendDisappearing(); e.Page.SendAppearing(); } };

@@ -46,7 +46,7 @@ namespace TalsaliaHost
                 Globals.FCM_TOKEN = "fcm-" + Globals.DeviceIdentifier;
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, Alert);
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, ActionSheet);
-                PopupNavigation.Instance.Pushed += (s, popup) => popup.SendAppearing();
+                PopupNavigation.Instance.Pushed += (s, popup) => { Lifecycle.Watch(popup); popup.SendAppearing(); };
                 PopupNavigation.Instance.Popped += (s, popup) => popup.SendDisappearing();
             });
         }

@@ -74,6 +74,8 @@ public sealed class TestPhone : IDisposable
     /// <summary>Gives a command on the element showing the text, e.g. Do("tap", "Log in").</summary>
     public void Do(string verb, string text, string argument = null)
     {
+        WaitFor(text);
+        Host.Settle();
         int i = Index(WaitFor(text), text);
         Assert.Null(Host.Do(verb + " " + (i + 1) + (argument == null ? "" : " " + argument)));
     }
@@ -108,6 +110,28 @@ public sealed class TestPhone : IDisposable
             Thread.Sleep(50);
         }
         return line;
+    }
+
+    /// <summary>
+    /// First start in English at the given position, then a new account registered and activated
+    /// with the code from its SMS; ends on the checkpoint tabs.
+    /// </summary>
+    public TestPhone RegisterAndLogIn(string phone = "41234567", string name = "Ola Nordmann", string password = "hemmelig", double lat = 59.9139, double lon = 10.7522)
+    {
+        Assert.Null(Host.Do(FormattableString.Invariant($"gps {lat} {lon}")));
+        WaitForReport("collects location data");
+        Tap("english.png");
+        Tap("New account");
+        Type("Your name", name);
+        Type("Phone number", phone);
+        Type("(Password)", password);
+        Type("Repeat password", password);
+        Tap("Register");
+        WaitFor("Activation code from SMS");
+        Type("Activation code from SMS", SmsCode(phone));
+        Tap("Activate");
+        WaitFor("tab: Checkpoints");
+        return this;
     }
 
     /// <summary>The code in the last SMS the server sent to this number.</summary>
