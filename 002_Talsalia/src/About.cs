@@ -287,6 +287,7 @@ namespace Talsalia
         /// </summary>
         async void completeSlett(object sender, DownloadStringCompletedEventArgs e)
         {
+            LasteIndikator.SkjulIndikator();
             String returnVerdi = (e.Error == null && !e.Cancelled) ? Krypto.AES_decrypt(e.Result) : null;
 
             // Only the exact decrypted reply "OK" counts as success; anything else, including

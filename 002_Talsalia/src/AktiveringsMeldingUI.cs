@@ -53,6 +53,7 @@ namespace Talsalia
             };
 
             knapp.Clicked += Aktiver_Clicked;
+            resend_knapp.Clicked += (s, e) => new ServerKommunikasjon().SendAktiveringsSMS();
 
             Grid tlfWrap = new Grid
             {

@@ -439,6 +439,7 @@ namespace TalsaliaServer
                 State.SendSms(u, "Talsalia activation code: " + u.ActivationCode);
                 return "NOT_ACTIVATED|" + u.Id;
             }
+            if (u.TrustedDevices.Count == 0) u.TrustedDevices.Add(u.Device);   // the device the account was activated on
             // 0 LOGIN_OK, 1 premium expiry, 2 userlevel, 3 calling code, 4 2FA, 5 uid, 6 needs GPS, 7 nick, 8 SAPHE,
             // 9 REGNR, 10 premium price, 11 points system, 12 calls, 13 unused, 14 gps_radius, 15 push, 16 sms, 17 points, 18 may redeem
             return J("LOGIN_OK", u.Premium ? u.PremiumUntil : 0, 0, u.CountryCode, u.TrustedDevices.Contains(u.Device) ? "SKIP_AUTHENTICATION" : "AUTHENTICATE",
