@@ -11,6 +11,16 @@ public class AccountTests
         phone.Tap(page);
     }
 
+    static void Register(TestPhone phone, string name, string number, string password, string repeat)
+    {
+        StartOn(phone, "New account");
+        phone.Type("Your name", name);
+        phone.Type("Phone number", number);
+        phone.Type("(Password)", password);
+        phone.Type("Repeat password", repeat);
+        phone.Tap("Register");
+    }
+
     static void LogIn(TestPhone phone, string number, string password)
     {
         phone.Tap("[Log in]");
@@ -29,12 +39,7 @@ public class AccountTests
     public void RegisterGetTheCodeAgainActivateAndReachTheTabs()
     {
         using var phone = new TestPhone();
-        StartOn(phone, "New account");
-        phone.Type("Your name", "Ola Nordmann");
-        phone.Type("Phone number", "41234567");
-        phone.Type("(Password)", "hemmelig");
-        phone.Type("Repeat password", "hemmelig");
-        phone.Tap("Register");
+        Register(phone, "Ola Nordmann", "41234567", "hemmelig", "hemmelig");
 
         phone.Tap("Send code again");
         phone.WaitUntil(s => phone.Server.SmsLog.Count == 2, "a second SMS");
@@ -59,12 +64,7 @@ public class AccountTests
     public void RegistrationFormRefusesWhatItChecks(string name, string number, string password, string repeat, string refusal)
     {
         using var phone = new TestPhone();
-        StartOn(phone, "New account");
-        phone.Type("Your name", name);
-        phone.Type("Phone number", number);
-        phone.Type("(Password)", password);
-        phone.Type("Repeat password", repeat);
-        phone.Tap("Register");
+        Register(phone, name, number, password, repeat);
 
         phone.WaitForReport(refusal);
         Assert.Empty(phone.Server.State.Users);
@@ -95,12 +95,7 @@ public class AccountTests
     public void NotActivatedAccountLogsInToTheActivationPage()
     {
         using var phone = new TestPhone();
-        StartOn(phone, "New account");
-        phone.Type("Your name", "Kari");
-        phone.Type("Phone number", "98765432");
-        phone.Type("(Password)", "abcd");
-        phone.Type("Repeat password", "abcd");
-        phone.Tap("Register");
+        Register(phone, "Kari", "98765432", "abcd", "abcd");
         phone.WaitFor("Activation code from SMS");
         phone.Host.Do("back");
         phone.Host.Do("back");
@@ -121,7 +116,6 @@ public class AccountTests
         phone.Type("Phone number", "41234567");
         phone.Type("(Password)", "hemmelig");
         phone.Tap("[Log in]");
-
         phone.WaitFor("Verification code from SMS");
         phone.WaitUntil(s => phone.Server.SmsLog.Count(l => l.Contains("verification code")) == 1, "the code sent on opening");
         phone.Tap("Send code again");
