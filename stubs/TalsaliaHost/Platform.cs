@@ -44,11 +44,16 @@ namespace TalsaliaHost
                 DependencyService.RegisterSingleton<SettingsOpenerSpesifics>(new SettingsOpener());
                 Globals.DeviceIdentifier = DeviceId();
                 Globals.FCM_TOKEN = "fcm-" + Globals.DeviceIdentifier;
-                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, Alert);
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, ActionSheet);
-                PopupNavigation.Instance.Pushed += (s, popup) => { Lifecycle.Watch(popup); popup.SendAppearing(); };
-                PopupNavigation.Instance.Popped += (s, popup) => popup.SendDisappearing();
             });
+        }
+
+        /// <summary>The phone's system dialogs and popup layer, set up once for every app started in this process.</summary>
+        static Platform()
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Platform), Page.AlertSignalName, Alert);
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Platform), Page.ActionSheetSignalName, ActionSheet);
+            PopupNavigation.Instance.Pushed += (s, popup) => { Lifecycle.Watch(popup); popup.SendAppearing(); };
+            PopupNavigation.Instance.Popped += (s, popup) => popup.SendDisappearing();
         }
 
         /// <summary>The device id stays the same across starts, kept beside the app's settings.</summary>
@@ -133,7 +138,7 @@ namespace TalsaliaHost
             public void OpenSettings() => Phone.Report("system settings opened");
         }
 
-        void Alert(Page page, AlertArguments args)
+        static void Alert(Page page, AlertArguments args)
         {
             if (args.Accept == null)
             {
@@ -144,7 +149,7 @@ namespace TalsaliaHost
             Phone.Ask(args.Title, args.Message, args.Cancel, args.Accept).ContinueWith(a => args.SetResult(a.Result == args.Accept), TaskContinuationOptions.ExecuteSynchronously);
         }
 
-        void ActionSheet(Page page, ActionSheetArguments args)
+        static void ActionSheet(Page page, ActionSheetArguments args)
         {
             var choices = new[] { args.Destruction }.Concat(args.Buttons).Where(b => b != null).ToArray();
             Phone.Ask(args.Title, null, args.Cancel, choices).ContinueWith(a => args.SetResult(a.Result ?? args.Cancel), TaskContinuationOptions.ExecuteSynchronously);
