@@ -73,6 +73,9 @@ namespace TalsaliaHost
             }
         }
 
+        /// <summary>The pictures a row shows (its icon, a tick), after its texts.</summary>
+        static string Images(Element element) => string.Concat(Descendants(element).OfType<Image>().Where(i => i.IsVisible && i.Source != null).Select(i => " [" + Source(i.Source) + "]"));
+
         static string LabelText(Label label) => (label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text)?.Replace("\r", "").Replace("\n", " ");
 
         void Visit(View view)
@@ -170,7 +173,7 @@ namespace TalsaliaHost
                     Add("row: " + textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " - " + textCell.Detail), cell);
                     break;
                 case ViewCell viewCell when viewCell.View != null && viewCell.View.IsVisible:
-                    Add("row: " + Texts(viewCell.View), cell);
+                    Add("row: " + Texts(viewCell.View) + Images(viewCell.View), cell);
                     break;
             }
             Owners[cell] = owner;
