@@ -96,6 +96,9 @@ namespace TalsaliaHost
                 case ImageButton imageButton:
                     Add("[" + Source(imageButton.Source) + "]", imageButton);
                     break;
+                case Image image:
+                    Add("image: " + Source(image.Source), image);
+                    break;
                 case Entry entry:
                     Add("entry" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : " (" + entry.Placeholder + ")") + ": " +
                         (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text), entry);
