@@ -385,8 +385,8 @@ namespace Talsalia
             // is not reduced.
             double our_n = 360 - Globals.HeadingNorth;
 
-            // Absolute difference with no wrap-around, so 350 against 10 counts as 340, not 20.
-            double veg_dif = Math.Abs(our_n - our_pn);
+            // Difference around the circle, so 350 against 10 counts as 20, not 340.
+            double veg_dif = 180 - Math.Abs(Math.Abs(our_n - our_pn) % 360 - 180);
 
             PKDebugger.ConsoleOutput("=====================================================");
 

@@ -81,10 +81,12 @@ namespace Talsalia.Systemer.KartModus
             _drivemodeUI.locationLabel.Text = i18n.Tekst("STOPPED");
             _drivemodeUI.speedLabel.Text = "0 " + i18n.Tekst("KPH");
             _drivemodeUI.speedFrame.IsVisible = false;
+            _drivemodeUI.overSpeedFrame.IsVisible = false;
             _drivemodeUI.checkpointAheadFrame.IsVisible = false;
             Compass.ReadingChanged -= Compass_ReadingChanged;
             _closest_pin = null;
             _closest_pin_set = false;
+            _is_close_to_cp_notified = false;
             _drivemodeUI.stopShowingUser();
             // Clearing the pins together with the closest-pin state stops a later run from picking
             // a stale checkpoint.
