@@ -32,6 +32,7 @@ namespace TalsaliaHost
         /// <summary>Sets Xamarin.Forms up as the Android platform does and starts the UI thread.</summary>
         public Platform()
         {
+            var previous = Current;
             Current = this;
             uiThread = new Thread(Loop) { IsBackground = true, Name = "UI" };
             uiThread.Start();
@@ -44,6 +45,9 @@ namespace TalsaliaHost
                 DependencyService.RegisterSingleton<SettingsOpenerSpesifics>(new SettingsOpener());
                 Globals.DeviceIdentifier = DeviceId();
                 Globals.FCM_TOKEN = "fcm-" + Globals.DeviceIdentifier;
+                // A phone set up earlier in this process (an earlier test) shows no more dialogs.
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(previous ?? this, Page.AlertSignalName);
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(previous ?? this, Page.ActionSheetSignalName);
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, Alert);
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, ActionSheet);
                 PopupNavigation.Instance.Pushed += (s, popup) => { Lifecycle.Watch(popup); popup.SendAppearing(); };
@@ -54,9 +58,7 @@ namespace TalsaliaHost
         /// <summary>The device id stays the same across starts, kept beside the app's settings.</summary>
         static string DeviceId()
         {
-            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
-            if (string.IsNullOrEmpty(folder))
-                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia");
+            string folder = Folder();
             string file = Path.Combine(folder, "device-id");
             if (!File.Exists(file))
             {
@@ -64,6 +66,13 @@ namespace TalsaliaHost
                 File.WriteAllText(file, Guid.NewGuid().ToString("N"));
             }
             return File.ReadAllText(file);
+        }
+
+        /// <summary>The phone's own folder: the settings folder the app is given.</summary>
+        static string Folder()
+        {
+            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
+            return string.IsNullOrEmpty(folder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia") : folder;
         }
 
         /// <summary>Creates the app and starts it, as MainActivity's LoadApplication does.</summary>
@@ -162,7 +171,7 @@ namespace TalsaliaHost
         public Color GetNamedColor(string name) => Color.Default;
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new Store();
         public void OpenUriAction(Uri uri) => Phone.Report("open: " + uri);
         public void QuitApplication() => Phone.Report("quit");
 
@@ -175,6 +184,18 @@ namespace TalsaliaHost
         {
             Timer timer = null;
             timer = new Timer(_ => BeginInvokeOnMainThread(() => { if (!callback()) timer.Dispose(); }), null, interval, interval);
+        }
+
+        /// <summary>The app's private storage (UriImageSource keeps its image cache there), in the phone's folder.</summary>
+        class Store : IIsolatedStorageFile
+        {
+            static string P(string path) => Path.Combine(Folder(), "store", path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(P(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(P(path)));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(P(path), mode, access));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(P(path), mode, access, share));
         }
 
         class TimerTicker : Ticker
