@@ -309,6 +309,7 @@ namespace Talsalia.UI
             };
             distanceArrowGrid.Children.Add(sistBekreftetLabel, 0, 0);
             distanceArrowGrid.Children.Add(bekreftKontrollKnapp, 1, 0);
+            distanceArrowGrid.Children.Add(rapporterKontrollKnapp, 2, 0);
 
             #region Confirm / report kontrol
 
