@@ -14,7 +14,7 @@ public class CheckpointTests
     const double KmNorth = 1 / 111.2;            // degrees of latitude in a kilometre
 
     /// <summary>A checkpoint in the server's state, its last sighting the given minutes ago.</summary>
-    internal static Checkpoint Seed(TestPhone phone, string message, double km = 1, int type = 3, int minutesAgo = 0, int limit = 0, string photo = "")
+    internal static Checkpoint Seed(TestPhone phone, string message, double km = 1, int minutesAgo = 0, int limit = 0, string photo = "")
     {
         var s = phone.Server.State;
         lock (s.Lock)
@@ -22,7 +22,7 @@ public class CheckpointTests
             var seen = DateTime.UtcNow.AddMinutes(-minutesAgo);
             var k = new Checkpoint
             {
-                Id = s.NextCheckpointId++, TypeId = type, Lat = Lat + km * KmNorth, Lon = Lon, Message = message, Created = seen, LastSighting = seen,
+                Id = s.NextCheckpointId++, TypeId = 3, Lat = Lat + km * KmNorth, Lon = Lon, Message = message, Created = seen, LastSighting = seen,
                 Municipality = s.NearestMunicipality(Lat, Lon, State.MunicipalityMaxKm), SpeedLimit = limit, Photo = photo, EverConfirmed = minutesAgo > 0,
             };
             s.Checkpoints[k.Id] = k;
@@ -37,7 +37,7 @@ public class CheckpointTests
     internal static VisKontrollUI Open(TestPhone phone, string message, Action meanwhile = null)
     {
         phone.Do("refresh", "list (pull to refresh)");
-        phone.WaitFor(message);
+        phone.WaitUntil(s => s.Items.Exists(i => i.Text == "list (pull to refresh)"), "the list refreshed");
         lock (phone.Server.State.Lock) meanwhile?.Invoke();
         phone.Tap(message);
         phone.WaitFor("pin: Checkpoint position");
