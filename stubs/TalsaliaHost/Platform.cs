@@ -59,9 +59,7 @@ namespace TalsaliaHost
         /// <summary>The device id stays the same across starts, kept beside the app's settings.</summary>
         static string DeviceId()
         {
-            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
-            if (string.IsNullOrEmpty(folder))
-                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia");
+            string folder = Folder();
             string file = Path.Combine(folder, "device-id");
             if (!File.Exists(file))
             {
@@ -69,6 +67,13 @@ namespace TalsaliaHost
                 File.WriteAllText(file, Guid.NewGuid().ToString("N"));
             }
             return File.ReadAllText(file);
+        }
+
+        /// <summary>The phone's own folder: the settings folder the app is given.</summary>
+        static string Folder()
+        {
+            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
+            return string.IsNullOrEmpty(folder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia") : folder;
         }
 
         /// <summary>Creates the app and starts it, as MainActivity's LoadApplication does.</summary>
@@ -167,7 +172,7 @@ namespace TalsaliaHost
         public Color GetNamedColor(string name) => Color.Default;
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new Store();
         public void OpenUriAction(Uri uri) => Phone.Report("open: " + uri);
         public void QuitApplication() => Phone.Report("quit");
 
@@ -180,6 +185,18 @@ namespace TalsaliaHost
         {
             Timer timer = null;
             timer = new Timer(_ => BeginInvokeOnMainThread(() => { if (!callback()) timer.Dispose(); }), null, interval, interval);
+        }
+
+        /// <summary>The app's private storage (UriImageSource keeps its image cache there), in the phone's folder.</summary>
+        class Store : IIsolatedStorageFile
+        {
+            static string P(string path) => Path.Combine(Folder(), "store", path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(P(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(P(path)));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(P(path), mode, access));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(P(path), mode, access, share));
         }
 
         class TimerTicker : Ticker
