@@ -46,17 +46,16 @@ namespace TalsaliaHost
                 Globals.FCM_TOKEN = "fcm-" + Globals.DeviceIdentifier;
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, Alert);
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, ActionSheet);
-                PopupNavigation.Instance.Pushed += (s, popup) => { Lifecycle.Watch(popup); popup.SendAppearing(); };
-                PopupNavigation.Instance.Popped += (s, popup) => popup.SendDisappearing();
+                // The message hub and the popup stack are static: only the newest platform (a test starts one per app start) serves them.
+                PopupNavigation.Instance.Pushed += (s, popup) => { if (Current == this) { Lifecycle.Watch(popup); popup.SendAppearing(); } };
+                PopupNavigation.Instance.Popped += (s, popup) => { if (Current == this) popup.SendDisappearing(); };
             });
         }
 
         /// <summary>The device id stays the same across starts, kept beside the app's settings.</summary>
         static string DeviceId()
         {
-            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
-            if (string.IsNullOrEmpty(folder))
-                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia");
+            string folder = Folder();
             string file = Path.Combine(folder, "device-id");
             if (!File.Exists(file))
             {
@@ -64,6 +63,13 @@ namespace TalsaliaHost
                 File.WriteAllText(file, Guid.NewGuid().ToString("N"));
             }
             return File.ReadAllText(file);
+        }
+
+        /// <summary>The phone's folder for the app: the one its settings are kept in.</summary>
+        static string Folder()
+        {
+            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
+            return string.IsNullOrEmpty(folder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia") : folder;
         }
 
         /// <summary>Creates the app and starts it, as MainActivity's LoadApplication does.</summary>
@@ -128,6 +134,20 @@ namespace TalsaliaHost
             public override double ScalingFactor => 3;
         }
 
+        /// <summary>The app's private file store (UriImageSource keeps its image cache there).</summary>
+        class Store : IIsolatedStorageFile
+        {
+            readonly string root;
+            public Store(string root) { this.root = root; }
+            string P(string path) => Path.Combine(root, path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(P(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(P(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(P(path), mode, access, share));
+        }
+
         class SettingsOpener : SettingsOpenerSpesifics
         {
             public void OpenSettings() => Phone.Report("system settings opened");
@@ -135,6 +155,7 @@ namespace TalsaliaHost
 
         void Alert(Page page, AlertArguments args)
         {
+            if (Current != this) return;
             if (args.Accept == null)
             {
                 Phone.Report("alert: " + args.Title + ": " + args.Message);
@@ -146,6 +167,7 @@ namespace TalsaliaHost
 
         void ActionSheet(Page page, ActionSheetArguments args)
         {
+            if (Current != this) return;
             var choices = new[] { args.Destruction }.Concat(args.Buttons).Where(b => b != null).ToArray();
             Phone.Ask(args.Title, null, args.Cancel, choices).ContinueWith(a => args.SetResult(a.Result ?? args.Cancel), TaskContinuationOptions.ExecuteSynchronously);
         }
@@ -162,7 +184,7 @@ namespace TalsaliaHost
         public Color GetNamedColor(string name) => Color.Default;
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new Store(Path.Combine(Folder(), "store"));
         public void OpenUriAction(Uri uri) => Phone.Report("open: " + uri);
         public void QuitApplication() => Phone.Report("quit");
 

@@ -106,8 +106,8 @@ namespace Talsalia.UI
             this.Content = totalLayout;
 
 
-            // Items are appended on every construction and the static list is never cleared here,
-            // so a second instance of this page doubles every row.
+            // The static list is emptied first, so a later instance of this page shows each row once.
+            SivilFylkeData.ClearAllU();
             SivilFylkeData.AddItem("search_icon.png", i18n.Tekst("SEARCH_LICENSE_PLATE"), 0);
             SivilFylkeData.AddItem("viken.png", "Viken", 1);
             SivilFylkeData.AddItem("oslo.png", "Oslo", 3);

@@ -100,6 +100,7 @@ namespace Talsalia.UI
 			{
 				skjermAlltidPaa,
 				flashBarOnNotification,
+				sorterPushAvstand,
 				nattModus,
 				nattModusAuto,
 				pushOnOff,
