@@ -1,9 +1,6 @@
 using System.IO;
-using System.Linq;
-using Talsalia.UI;
-using TalsaliaHost;
+using System.Text.RegularExpressions;
 using TalsaliaServer;
-using Xamarin.Forms;
 using Xunit;
 
 public class UnmarkedPoliceCarTests
@@ -37,10 +34,6 @@ public class UnmarkedPoliceCarTests
         phone.Tap("[Search]");
     }
 
-    /// <summary>The full-screen photo page's image address, or its placeholder file.</summary>
-    static string FullScreenPhoto(TestPhone phone) => phone.Host.Platform.Run(() =>
-        ((VisFullscreenUI)Screen.TopPage()).FindByName<Image>("displayImage").Source is UriImageSource u ? u.Uri.ToString() : "placeholder");
-
     [Fact]
     public void ARegionListsItsCarsAndACarsPhotoOpensFullScreen()
     {
@@ -49,10 +42,9 @@ public class UnmarkedPoliceCarTests
 
         phone.Do("tab", "Unmarked police cars");
         phone.Tap("Oslo");
-        phone.Tap("row: AB12345 | Farge: Blue, modell: 2019 | Volvo V90 | 235HK");
+        phone.Tap("row: AB12345 | Farge: Blue, modell: 2019 | Volvo V90 | 235HK [http://");
 
-        phone.WaitUntil(s => s.Title == "AB12345", "the car's photo full screen");
-        Assert.EndsWith("/sivilbiler/AB12345.jpg", FullScreenPhoto(phone));
+        phone.WaitUntil(s => s.Title == "AB12345" && s.Items.Exists(i => i.Text.StartsWith("image: http://") && i.Text.EndsWith("/sivilbiler/AB12345.jpg")), "the car's photo full screen");
     }
 
     [Fact]
@@ -61,7 +53,7 @@ public class UnmarkedPoliceCarTests
         using var first = new TestPhone().RegisterAndLogIn();
         using var phone = new TestPhone(first.Server, first.SettingsDir);
         phone.Do("tab", "Unmarked police cars");
-        Assert.Single(phone.WaitFor("row: Oslo").Items, i => i.Text == "row: Oslo");
+        Assert.Single(phone.WaitFor("row: Oslo").Items, i => i.Text.StartsWith("row: Oslo "));
     }
 
     [Fact]
@@ -87,8 +79,7 @@ public class UnmarkedPoliceCarTests
         phone.Host.Do("back");
         phone.Tap("Oslo");
         phone.Tap("row: EK12345");
-        phone.WaitUntil(s => s.Title == "EK12345", "the uploaded photo full screen");
-        Assert.Matches("/sivilbiler/[0-9]+_EK12345.jpg$", FullScreenPhoto(phone));
+        phone.WaitUntil(s => s.Title == "EK12345" && s.Items.Exists(i => Regex.IsMatch(i.Text, "^image: http://.*/sivilbiler/[0-9]+_EK12345.jpg$")), "the uploaded photo full screen");
     }
 
     [Fact]
@@ -115,9 +106,8 @@ public class UnmarkedPoliceCarTests
         OpenSearchPage(phone);
         Search(phone, "CD54321");
 
-        phone.Tap("row: CD54321 | Farge: Blue, modell: 2019 | Volvo V90 | 235HK");
-        Assert.Equal("no_image.png", ((FileImageSource)SivilbilerVisFylkeData.sivilbilUIList.Single().ImageSource).File);
-        Assert.Equal("placeholder", FullScreenPhoto(phone));
+        phone.Tap("row: CD54321 | Farge: Blue, modell: 2019 | Volvo V90 | 235HK [no_image.png]");
+        phone.WaitFor("image: no_image.png");
         phone.Host.Do("photo " + PhotoFile());
         phone.Tap("[Last opp nytt bilde]");
         phone.Answer("Take or choose a photo", "2");
