@@ -15,20 +15,7 @@ public class CheckpointTests
 
     /// <summary>A checkpoint in the server's state, its last sighting the given minutes ago.</summary>
     internal static Checkpoint Seed(TestPhone phone, string message, double km = 1, int minutesAgo = 0, int limit = 0, string photo = "")
-    {
-        var s = phone.Server.State;
-        lock (s.Lock)
-        {
-            var seen = DateTime.UtcNow.AddMinutes(-minutesAgo);
-            var k = new Checkpoint
-            {
-                Id = s.NextCheckpointId++, TypeId = 3, Lat = Lat + km * KmNorth, Lon = Lon, Message = message, Created = seen, LastSighting = seen,
-                Municipality = s.NearestMunicipality(Lat, Lon, State.MunicipalityMaxKm), SpeedLimit = limit, Photo = photo, EverConfirmed = minutesAgo > 0,
-            };
-            s.Checkpoints[k.Id] = k;
-            return k;
-        }
-    }
+        => phone.AddCheckpoint(Lat + km * KmNorth, Lon, message, 3, minutesAgo, limit, photo);
 
     /// <summary>
     /// Pulls the list, taps the row with the message and returns the checkpoint's page once its

@@ -39,16 +39,6 @@ public class DriveModeTests : IDisposable
 
     static void Drive(TestPhone phone, string position) => Assert.Null(phone.Host.Do("gps " + position));
 
-    static void AddCheckpoint(TestPhone phone, double lat, double lon, string message)
-    {
-        var state = phone.Server.State;
-        lock (state.Lock)
-        {
-            var k = new Checkpoint { Id = state.NextCheckpointId++, TypeId = 1, Lat = lat, Lon = lon, Message = message, Created = DateTime.UtcNow, LastSighting = DateTime.UtcNow };
-            state.Checkpoints[k.Id] = k;
-        }
-    }
-
     [Fact]
     public void StartIsRefusedWithoutGpsOffersTheDemoAsksForBackgroundLocationAndStops()
     {
@@ -94,7 +84,7 @@ public class DriveModeTests : IDisposable
     {
         using var phone = new TestPhone().RegisterAndLogIn(lat: 59.895, lon: 10.75);
         phone.Server.State.AddCoupon("GRATIS", CouponKind.PREMIUM, 30, 1);
-        AddCheckpoint(phone, 59.90, 10.75, "Laser");
+        phone.AddCheckpoint(59.90, 10.75, "Laser");
         phone.Tap("tab: GPS");
         phone.Tap("Start Kjøre-Modus");
         phone.Answer("Menu", "Start map mode");
@@ -187,7 +177,7 @@ public class DriveModeTests : IDisposable
     public void TheCheckpointAheadIsShownOnlyWithinTheSetDistanceWhileHeadingTowardsIt()
     {
         using var phone = new TestPhone().RegisterAndLogIn(lat: 59.80, lon: 10.75);
-        AddCheckpoint(phone, 59.90, 10.75, "Laser");
+        phone.AddCheckpoint(59.90, 10.75, "Laser");
         phone.Tap("tab: GPS");
         StartDemo(phone);
         Drive(phone, "59.830 10.75 80");

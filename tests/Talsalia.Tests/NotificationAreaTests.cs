@@ -6,36 +6,6 @@ using Xunit;
 /// <summary>Notification areas (country, county, municipalities) and notification categories.</summary>
 public class NotificationAreaTests
 {
-    /// <summary>
-    /// The user redeems a premium coupon the test put into the server's state, and the app starts
-    /// again on the same phone: premium reaches the app only with the next login.
-    /// </summary>
-    internal static TestPhone WithPremium(TestPhone phone)
-    {
-        phone.Server.State.AddCoupon("PREMIUM30", CouponKind.PREMIUM, 30, 1);
-        phone.Tap("settings2.png");
-        phone.Tap("Premium subscription");
-        phone.Tap("I have a code");
-        phone.Type("Enter code", "PREMIUM30");
-        phone.Tap("Redeem");
-        phone.WaitForReport("Premium is valid until");
-        var again = new TestPhone(server: phone.Server, settingsDir: phone.SettingsDir);
-        again.WaitFor("tab: Checkpoints");
-        return again;
-    }
-
-    /// <summary>A speed check another driver reported there just now.</summary>
-    internal static void AddCheckpoint(TestPhone phone, string message, double lat, double lon)
-    {
-        var state = phone.Server.State;
-        lock (state.Lock)
-        {
-            var k = new Checkpoint { Id = state.NextCheckpointId++, TypeId = 1, Lat = lat, Lon = lon, Message = message, Created = DateTime.UtcNow, LastSighting = DateTime.UtcNow };
-            k.Municipality = state.NearestMunicipality(lat, lon, State.MunicipalityMaxKm);
-            state.Checkpoints[k.Id] = k;
-        }
-    }
-
     /// <summary>Back from the pages above to the checkpoint list, pulled to refresh.</summary>
     internal static void BackToTheRefreshedList(TestPhone phone, int pages)
     {
@@ -75,7 +45,7 @@ public class NotificationAreaTests
     public void SelectAllAndRemoveAllOfACountyTickTheMunicipalitiesAndTheListFollows()
     {
         using var phone = new TestPhone().RegisterAndLogIn();     // in Oslo: the 20 km alert radius does not reach Hamar
-        AddCheckpoint(phone, "Laser ved Hamar", 60.7945, 11.068);
+        phone.AddCheckpoint(60.7945, 11.068, "Laser ved Hamar");
 
         OpenInnlandet(phone);
         phone.Tap("Select all");
@@ -94,7 +64,7 @@ public class NotificationAreaTests
     public void WithPremiumOneMunicipalityIsTickedAndUntickedAlone()
     {
         using var first = new TestPhone().RegisterAndLogIn();
-        using var phone = WithPremium(first);
+        using var phone = first.WithPremium();
         OpenInnlandet(phone);
 
         phone.Tap("Hamar");
@@ -137,7 +107,7 @@ public class NotificationAreaTests
     public void WhenPremiumHasRunOutTheServerRefusesAndTheTicksStay()
     {
         using var first = new TestPhone().RegisterAndLogIn();
-        using var phone = WithPremium(first);
+        using var phone = first.WithPremium();
         OpenInnlandet(phone);
         phone.Tap("Select all");
         phone.WaitUntil(s => Ticked(s) == 4, "the whole county ticked");
@@ -163,7 +133,7 @@ public class NotificationAreaTests
     public void WithPremiumACategoryIsTurnedOffAndOnAgain()
     {
         using var first = new TestPhone().RegisterAndLogIn();
-        using var phone = WithPremium(first);
+        using var phone = first.WithPremium();
         OpenCategories(phone, 0);
         phone.WaitUntil(s => Ticked(s) == 11, "all categories ticked");
 

@@ -84,8 +84,8 @@ public class OwnAreaTests
     public void WithPremiumAnActiveAreaBringsItsCheckpointsIntoTheListAndDeactivatingTakesThemOut()
     {
         using var first = new TestPhone().RegisterAndLogIn();
-        using var phone = NotificationAreaTests.WithPremium(first);
-        NotificationAreaTests.AddCheckpoint(phone, "Laser ved Hamar", 60.7945, 11.068);
+        using var phone = first.WithPremium();
+        phone.AddCheckpoint(60.7945, 11.068, "Laser ved Hamar");
         OpenOwnAreas(phone);
         Draw(phone, "Rundt Hamar", "60.9 10.9", "60.9 11.3", "60.7 11.3", "60.7 10.9");
         phone.WaitFor("Rundt Hamar [custom_map_icon.png] [checkon.png]");

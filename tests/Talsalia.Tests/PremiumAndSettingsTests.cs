@@ -28,19 +28,6 @@ public class PremiumAndSettingsTests
         phone.Answer("Choose payment method", "2");
     }
 
-    /// <summary>A premium coupon from the server's state redeemed on the premium page, then the app started again.</summary>
-    static TestPhone StartedAgainWithPremium(TestPhone phone)
-    {
-        phone.Server.State.AddCoupon("VINTER", CouponKind.PREMIUM, 30, 1);
-        OpenPremiumPage(phone);
-        phone.Tap("I have a code");
-        Redeem(phone, "VINTER");
-        phone.WaitForReport("alert: Nice!");
-        var again = new TestPhone(phone.Server, phone.SettingsDir);
-        again.WaitFor("tab: Checkpoints");
-        return again;
-    }
-
     [Fact]
     public void ThePremiumPageRefusesAnUnpaidPurchaseAndACodeFromTheServerGrantsPremiumUntilItsDate()
     {
@@ -115,7 +102,7 @@ public class PremiumAndSettingsTests
         phone.WaitForReport("ad: banner talsalia-banner-android");
         phone.WaitForReport("ad: interstitial talsalia-interstitial-android");
 
-        using var premium = StartedAgainWithPremium(phone);
+        using var premium = phone.WithPremium();
         Assert.True(Globals.premium);
         Assert.DoesNotContain(premium.Reports(), r => r.StartsWith("ad:"));
     }
@@ -163,7 +150,7 @@ public class PremiumAndSettingsTests
         phone.WaitFor("Automatic night mode: off");
         phone.Host.Do("back");
 
-        using var premium = StartedAgainWithPremium(phone);
+        using var premium = phone.WithPremium();
         premium.Tap("settings2.png");
         premium.Do("toggle", "Automatic night mode");
         Assert.Equal(Color.White, Globals.BakgrunnsFarge);

@@ -134,6 +134,41 @@ public sealed class TestPhone : IDisposable
         return this;
     }
 
+    /// <summary>
+    /// The user redeems a premium coupon the test put into the server's state, and the app starts
+    /// again on the same phone: premium reaches the app only with the next login.
+    /// </summary>
+    public TestPhone WithPremium()
+    {
+        Server.State.AddCoupon("PREMIUM30", CouponKind.PREMIUM, 30, 1);
+        Tap("settings2.png");
+        Tap("Premium subscription");
+        Tap("I have a code");
+        Type("Enter code", "PREMIUM30");
+        Tap("Redeem");
+        WaitForReport("Premium is valid until");
+        var again = new TestPhone(Server, SettingsDir);
+        again.WaitFor("tab: Checkpoints");
+        return again;
+    }
+
+    /// <summary>A checkpoint another driver reported there, in the server's state; last seen the given minutes ago.</summary>
+    internal Checkpoint AddCheckpoint(double lat, double lon, string message, int type = 1, int minutesAgo = 0, int limit = 0, string photo = "")
+    {
+        var state = Server.State;
+        lock (state.Lock)
+        {
+            var seen = DateTime.UtcNow.AddMinutes(-minutesAgo);
+            var k = new Checkpoint
+            {
+                Id = state.NextCheckpointId++, TypeId = type, Lat = lat, Lon = lon, Message = message, Created = seen, LastSighting = seen,
+                Municipality = state.NearestMunicipality(lat, lon, State.MunicipalityMaxKm), SpeedLimit = limit, Photo = photo, EverConfirmed = minutesAgo > 0,
+            };
+            state.Checkpoints[k.Id] = k;
+            return k;
+        }
+    }
+
     /// <summary>The code in the last SMS the server sent to this number.</summary>
     public string SmsCode(string phone) => Regex.Match(Server.SmsLog.Last(l => l.Contains(phone + ":")), @"(\d+)$").Groups[1].Value;
 }
