@@ -30,6 +30,16 @@ namespace StandIns
 
     public static class Phone
     {
+        /// <summary>The app's own folder on the phone: TALSALIA_SETTINGS_DIR, by default the user's local app-data folder.</summary>
+        public static string AppFolder
+        {
+            get
+            {
+                string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
+                return string.IsNullOrEmpty(folder) ? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia") : folder;
+            }
+        }
+
         public static bool GpsEnabled = true;
         public static double? Latitude, Longitude;
         public static double SpeedKmh, Heading;

@@ -35,10 +35,7 @@ namespace Plugin.Settings
 
         Dictionary<string, string> Values(out string file)
         {
-            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
-            if (string.IsNullOrEmpty(folder))
-                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia");
-            file = Path.Combine(folder, "settings.json");
+            file = Path.Combine(StandIns.Phone.AppFolder, "settings.json");
             if (file != loadedFrom)
             {
                 values = File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file)) : new Dictionary<string, string>();

@@ -59,7 +59,7 @@ namespace TalsaliaHost
         /// <summary>The device id stays the same across starts, kept beside the app's settings.</summary>
         static string DeviceId()
         {
-            string folder = Folder();
+            string folder = Phone.AppFolder;
             string file = Path.Combine(folder, "device-id");
             if (!File.Exists(file))
             {
@@ -67,13 +67,6 @@ namespace TalsaliaHost
                 File.WriteAllText(file, Guid.NewGuid().ToString("N"));
             }
             return File.ReadAllText(file);
-        }
-
-        /// <summary>The phone's own folder: the settings folder the app is given.</summary>
-        static string Folder()
-        {
-            string folder = Environment.GetEnvironmentVariable("TALSALIA_SETTINGS_DIR");
-            return string.IsNullOrEmpty(folder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talsalia") : folder;
         }
 
         /// <summary>Creates the app and starts it, as MainActivity's LoadApplication does.</summary>
@@ -190,7 +183,7 @@ namespace TalsaliaHost
         /// <summary>The app's private storage (UriImageSource keeps its image cache there), in the phone's folder.</summary>
         class Store : IIsolatedStorageFile
         {
-            static string P(string path) => Path.Combine(Folder(), "store", path);
+            static string P(string path) => Path.Combine(Phone.AppFolder, "store", path);
             public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(P(path)));
             public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
             public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
