@@ -43,6 +43,7 @@ namespace Talsalia
             listView.ItemSelected += async (sender, e) =>
             {
                 if (e.SelectedItem == null) return;
+                ((ListView)sender).SelectedItem = null;
 
                 // sjekk premium
 
@@ -75,8 +76,6 @@ namespace Talsalia
                         Globals.gTypeKontrollTappet = selectedKontrollType;
                         KontrollKategorier_Behandler.PaameldKontrollType(selectedKontrollType.TypeKontrollID);
                     }
-
-                    ((ListView)sender).SelectedItem = null;
                 }
             };
 

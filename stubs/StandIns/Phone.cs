@@ -44,6 +44,7 @@ namespace StandIns
         public static double? Latitude, Longitude;
         public static double SpeedKmh, Heading;
         public static event Action Moved;
+        public static event Action Turned;
 
         /// <summary>The next photo the camera takes or the library hands out; null cancels.</summary>
         public static string NextPhoto;
@@ -57,7 +58,10 @@ namespace StandIns
         public static readonly List<string> Log = new List<string>();
         public static event Action<string> Reported;
 
-        /// <summary>Moves the phone; the compass turns to the direction of travel.</summary>
+        /// <summary>
+        /// Moves the phone; the compass turns to the direction of travel first, since on a phone it
+        /// reads on its own and its heading is there before the new position.
+        /// </summary>
         public static void Move(double lat, double lon, double kmh)
         {
             if (Latitude.HasValue && (Latitude != lat || Longitude != lon))
@@ -66,6 +70,7 @@ namespace StandIns
                 double y = Math.Sin(dl) * Math.Cos(f2), x = Math.Cos(f1) * Math.Sin(f2) - Math.Sin(f1) * Math.Cos(f2) * Math.Cos(dl);
                 Heading = (Math.Atan2(y, x) * 180 / Math.PI + 360) % 360;
             }
+            Turned?.Invoke();
             Latitude = lat;
             Longitude = lon;
             SpeedKmh = kmh;

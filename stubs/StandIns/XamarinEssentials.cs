@@ -55,7 +55,7 @@ namespace Xamarin.Essentials
     public static class Compass
     {
         static bool monitoring;
-        static Compass() => Phone.Moved += () => { if (monitoring) ReadingChanged?.Invoke(null, new CompassChangedEventArgs(new CompassData(Phone.Heading))); };
+        static Compass() => Phone.Turned += () => { if (monitoring) ReadingChanged?.Invoke(null, new CompassChangedEventArgs(new CompassData(Phone.Heading))); };
         public static event EventHandler<CompassChangedEventArgs> ReadingChanged;
         public static void Start(SensorSpeed sensorSpeed, bool applyLowPassFilter = false) => monitoring = true;
     }

@@ -19,7 +19,7 @@ namespace TalsaliaHost
             app = application;
             app.PageAppearing += (s, page) => { Watch(page); if (page is ContentPage) Platform.Current.Print("~ " + page.Title); };
             app.ModalPushed += (s, e) => { Under(e.Modal)?.SendDisappearing(); e.Modal.SendAppearing(); };
-            app.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Screen.TopPage(false)?.SendAppearing(); };
+            app.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); (app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage).SendAppearing(); };
             app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(app.MainPage); };
         }
 

@@ -1,5 +1,5 @@
 // The stand-in back end's HTTP side: server list, health check, /app.php with its Krypto-encrypted
-// query, the two photo uploads and the images they store. Formats follow the app's parsers (PROTOCOL.md).
+// query, the two photo uploads and the images they store. Formats follow the app's requests (ServerKommunikasjon) and its reply handlers.
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -407,6 +407,7 @@ namespace TalsaliaServer
                 case "ki":
                     if (u == null || G(q, "transact").Trim() == "") return "KJOP_ERROR|UNKNOWN_ERROR";
                     if (u.Premium) return "ALREADY_SUBSCRIBER";
+                    if (!State.StoreConfirmsPurchases) return "KJOP_ERROR|UNKNOWN_ERROR";
                     State.Purchases.Add((u.Id, p, G(q, "transact"), now));
                     u.PremiumUntil = State.Unix(now.AddDays(State.PurchaseDays));
                     return "KJOP_OK";
@@ -522,7 +523,7 @@ namespace TalsaliaServer
                 string safe = Regex.Replace(original, "[^A-Za-z0-9._-]", "_");
                 if (!car)
                 {
-                    string stored = $"{State.NextFileId++}_{u.Id}_{safe}";
+                    string stored = $"{State.NextFileId++}_{u.Id}_{Path.GetFileNameWithoutExtension(safe)}{Path.GetExtension(safe).ToLowerInvariant()}";
                     State.Files["kontroller/" + stored] = file.Value.Data;
                     State.CheckpointPhotos[(u.Id, original)] = stored;
                     return "OK";
@@ -537,7 +538,7 @@ namespace TalsaliaServer
                 }
                 string name = $"{State.NextFileId++}_{plate}{Path.GetExtension(safe).ToLowerInvariant()}";
                 State.Files["sivilbiler/" + name] = file.Value.Data;
-                if (c.Full == "") c.Thumb = c.Full = name;
+                c.Thumb = c.Full = name;
                 return "OK";
             }
         }

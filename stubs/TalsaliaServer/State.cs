@@ -101,6 +101,11 @@ namespace TalsaliaServer
         internal readonly Dictionary<string, Car> Cars = new();
         internal readonly Dictionary<string, Coupon> Coupons = new(StringComparer.OrdinalIgnoreCase);
         internal readonly List<(int User, string Store, string Token, DateTime Time)> Purchases = new();
+        /// <summary>
+        /// The store's answer to a purchase token. The real back end asks the store, which can't be had
+        /// here, so every purchase is refused; only a test's own call may set this.
+        /// </summary>
+        internal bool StoreConfirmsPurchases;
         internal readonly List<string> ErrorReports = new();
         internal readonly List<string> Sms = new();
         /// <summary>Uploaded files by "kontroller/name" or "sivilbiler/name".</summary>

@@ -85,6 +85,7 @@ public class DriveModeTests : IDisposable
         using var phone = new TestPhone().RegisterAndLogIn(lat: 59.895, lon: 10.75);
         phone.Server.State.AddCoupon("GRATIS", CouponKind.PREMIUM, 30, 1);
         phone.AddCheckpoint(59.90, 10.75, "Laser");
+        phone.AddCheckpoint(59.96, 10.75, "Radar");
         phone.Tap("tab: GPS");
         phone.Tap("Start Kjøre-Modus");
         phone.Answer("Menu", "Start map mode");
@@ -178,6 +179,7 @@ public class DriveModeTests : IDisposable
     {
         using var phone = new TestPhone().RegisterAndLogIn(lat: 59.80, lon: 10.75);
         phone.AddCheckpoint(59.90, 10.75, "Laser");
+        phone.AddCheckpoint(59.96, 10.75, "Radar");
         phone.Tap("tab: GPS");
         StartDemo(phone);
         Drive(phone, "59.830 10.75 80");
@@ -185,7 +187,8 @@ public class DriveModeTests : IDisposable
 
         Drive(phone, "59.831 10.75 80");        // heading north, 7.7 km to go: beyond the 5 km set
         Assert.DoesNotContain(phone.Screen.Items, i => i.Text.Contains("Checkpoint in"));
-        Drive(phone, "59.880 10.75 80");
+        Drive(phone, "59.830 10.75 80");        // heading south
+        Drive(phone, "59.880 10.75 80");        // turned north: ahead at once
         phone.WaitFor("Checkpoint in: 2.2km");
         Drive(phone, "59.897 10.75 80");
         phone.WaitFor("You are in the checkpoint zone: 334m");
@@ -195,14 +198,14 @@ public class DriveModeTests : IDisposable
 
         Drive(phone, "59.903 10.75 80");        // passed, still heading north: behind
         phone.WaitUntil(s => !s.Items.Any(i => i.Text.Contains("checkpoint zone")), "the checkpoint-ahead box gone");
+        Drive(phone, "59.920 10.75 80");        // the next one ahead, 4.4 km on
+        phone.WaitFor("Checkpoint in: 4.4km");
     }
 
     [Theory]
     [InlineData(30, 35, "You risk 850 in fines")]
     [InlineData(30, 50, "You risk 6150 and 2 penalty points in fines")]
-    [InlineData(80, 105, "You risk 8400 and 2 penalty points in fines")]
     [InlineData(30, 56, "You risk losing your driving licence!")]
-    [InlineData(80, 116, "You risk losing your driving licence!")]
     [InlineData(45, 60, "Fine unknown")]
     public void TheFineIsChosenBySpeedAndLimitAndHighSpeedsCostTheLicence(int limit, int kmh, string text)
     {

@@ -100,6 +100,9 @@ public class NotificationAreaTests
         phone.Tap("Speed check");
         phone.Answer("You need Premium to choose checkpoint categories", "2");
         phone.WaitFor("Buy Premium");
+        phone.Host.Do("back");
+        phone.Tap("Speed check");
+        phone.Answer("You need Premium to choose checkpoint categories", "1");
         Assert.Equal(11, Subscribed(phone, u => u.Categories).Length);
     }
 

@@ -62,13 +62,14 @@ public class PremiumAndSettingsTests
         try
         {
             Buy(phone);
+            phone.WaitForReport("alert: The purchase could not be completed: Unknown error");
+            Assert.Equal(0, user.PremiumUntil);
+            phone.Server.State.StoreConfirmsPurchases = true;
+            Buy(phone);
             phone.WaitForReport("alert: Thank you for subscribing to Premium!");
             Assert.True(user.PremiumUntil > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
             Buy(phone);
             phone.WaitForReport("alert: You already have Premium.");
-            user.BlockedMessage = "Sperret";
-            Buy(phone);
-            phone.WaitForReport("alert: The purchase could not be completed: Unknown error");
         }
         finally
         {
@@ -114,11 +115,10 @@ public class PremiumAndSettingsTests
         var user = phone.Server.State.FindUser("41234567");
         phone.Tap("settings2.png");
         phone.WaitFor("Your points: 0");
-        foreach (var setting in new[] { "SMS alerts", "Push notifications", "Flash on alert", "Keep screen on", "Night mode", "Sort by distance" })
+        foreach (var setting in new[] { "SMS alerts", "Push notifications", "Flash on alert", "Keep screen on", "Night mode" })
             phone.Do("toggle", setting);
         phone.WaitForReport("screen always on: True");
         phone.WaitUntil(s => user.Sms && !user.Push, "SMS and push alerts saved on the server");
-        Assert.True(Globals.SorterKontrollerAvstand);
         phone.Tap("About the app");
         phone.Tap("[https://www.talsalia.example/privacy]");
         phone.WaitForReport("open: http://trafikkvarsel.example/#privacy-sec");

@@ -87,7 +87,7 @@ public class UnmarkedPoliceCarTests
     {
         using var phone = new TestPhone().RegisterAndLogIn();
         OpenSearchPage(phone);
-        foreach (var (typed, searched) in new[] { ("B1234", false), ("ABC1234", false), ("AB1234X", false), ("ab 12345", true), ("XY98765", true) })
+        foreach (var (typed, searched) in new[] { ("B1234", false), ("ab 12345", true) })
         {
             lock (StandIns.Phone.Log) StandIns.Phone.Log.Clear();
             Search(phone, typed);

@@ -18,11 +18,11 @@ namespace Talsalia.Sivilbiler
 
         void sivilbilerHentet(object sender, DownloadStringCompletedEventArgs e)
         {
+            SivilbilerVisFylkeData.ClearAllU();
             LasteIndikator.SkjulIndikator();
             try
             {
                 string svar = Krypto.AES_decrypt(e.Result);
-                SivilbilerVisFylkeData.ClearAllU();
                 if (svar == "INGEN")
                     return;
                 foreach (string bil in svar.Split('#'))

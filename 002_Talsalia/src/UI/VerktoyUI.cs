@@ -100,7 +100,6 @@ namespace Talsalia.UI
 			{
 				skjermAlltidPaa,
 				flashBarOnNotification,
-				sorterPushAvstand,
 				nattModus,
 				nattModusAuto,
 				pushOnOff,

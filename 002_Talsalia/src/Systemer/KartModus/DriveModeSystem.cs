@@ -238,6 +238,9 @@ namespace Talsalia.Systemer.KartModus
                     else
                     {
                         _drivemodeUI.metersLeftLabel.Text = GPS_Systemet.AvstandFraKontrollDouble(_closest_pin.Position.Latitude, _closest_pin.Position.Longitude, 'K').ToString() + "km";
+                        _drivemodeUI.cpAheadLabel.Text = i18n.Tekst("CHECKPOINT_IN");
+                        _drivemodeUI.checkpointAheadFrame.BackgroundColor = Globals.BakgrunnsFarge;
+                        _drivemodeUI.cpAheadLabel.TextColor = Globals.TekstFarge;
                         _drivemodeUI.locationDesc.Text = _closest_pin.Address;
                         UpdateHeadingNeedle();
                     }
