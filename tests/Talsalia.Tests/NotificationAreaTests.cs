@@ -12,6 +12,7 @@ public class NotificationAreaTests
         for (int i = 0; i < pages; i++)
             phone.Host.Do("back");
         phone.Do("refresh", "pull to refresh");
+        phone.WaitUntil(s => s.Items.Exists(i => i.Text == "list (pull to refresh)"), "the list refreshed");
         phone.Host.Settle();
     }
 
