@@ -19,17 +19,18 @@ namespace TalsaliaHost
             app = application;
             app.PageAppearing += (s, page) => { Watch(page); if (page is ContentPage) Platform.Current.Print("~ " + page.Title); };
             app.ModalPushed += (s, e) => { Under(e.Modal)?.SendDisappearing(); e.Modal.SendAppearing(); };
-            app.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); (app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage).SendAppearing(); };
+            app.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Under(e.Modal).SendAppearing(); };
             app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(app.MainPage); };
         }
 
         public static void Show(Page page) => page?.SendAppearing();
 
-        /// <summary>The page a new modal page covers.</summary>
+        /// <summary>The page a modal page covers, or covered before it was popped.</summary>
         static Page Under(Page modal)
         {
             var stack = app.MainPage.Navigation.ModalStack;
             int i = stack.ToList().IndexOf(modal);
+            if (i < 0) i = stack.Count;
             return i > 0 ? stack[i - 1] : app.MainPage;
         }
 

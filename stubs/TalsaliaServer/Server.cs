@@ -520,10 +520,10 @@ namespace TalsaliaServer
                 if (u == null || !u.Activated || u.BlockedMessage != null || pass == null || !PwdOk(u, pass) || file == null)
                     return "ERROR";
                 string original = State.Sanitise(Path.GetFileName(file.Value.Name.Replace('\\', '/')));
-                string safe = Regex.Replace(original, "[^A-Za-z0-9._-]", "_");
+                string safe = Regex.Replace(original, "[^A-Za-z0-9._-]", "_"), ext = Path.GetExtension(safe).ToLowerInvariant();
                 if (!car)
                 {
-                    string stored = $"{State.NextFileId++}_{u.Id}_{Path.GetFileNameWithoutExtension(safe)}{Path.GetExtension(safe).ToLowerInvariant()}";
+                    string stored = $"{State.NextFileId++}_{u.Id}_{Path.GetFileNameWithoutExtension(safe)}{ext}";
                     State.Files["kontroller/" + stored] = file.Value.Data;
                     State.CheckpointPhotos[(u.Id, original)] = stored;
                     return "OK";
@@ -536,7 +536,7 @@ namespace TalsaliaServer
                     var m = lat == 0 && lon == 0 ? null : State.NearestMunicipality(lat, lon, double.MaxValue, norwayOnly: true);
                     State.Cars[plate] = c = new Car { Plate = plate, Region = m?.County.CarRegion ?? 0 };
                 }
-                string name = $"{State.NextFileId++}_{plate}{Path.GetExtension(safe).ToLowerInvariant()}";
+                string name = $"{State.NextFileId++}_{plate}{ext}";
                 State.Files["sivilbiler/" + name] = file.Value.Data;
                 c.Thumb = c.Full = name;
                 return "OK";

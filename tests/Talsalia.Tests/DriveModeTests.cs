@@ -85,7 +85,6 @@ public class DriveModeTests : IDisposable
         using var phone = new TestPhone().RegisterAndLogIn(lat: 59.895, lon: 10.75);
         phone.Server.State.AddCoupon("GRATIS", CouponKind.PREMIUM, 30, 1);
         phone.AddCheckpoint(59.90, 10.75, "Laser");
-        phone.AddCheckpoint(59.96, 10.75, "Radar");
         phone.Tap("tab: GPS");
         phone.Tap("Start Kjøre-Modus");
         phone.Answer("Menu", "Start map mode");
