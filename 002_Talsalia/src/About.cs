@@ -283,12 +283,13 @@ namespace Talsalia
 
         /// <summary>
         /// A failed or cancelled download never reads e.Result, which would throw, and leaves
-        /// returnVerdi null so the error branch runs.
+        /// returnVerdi null so the error branch runs; so does a reply that cannot be decrypted.
         /// </summary>
         async void completeSlett(object sender, DownloadStringCompletedEventArgs e)
         {
             LasteIndikator.SkjulIndikator();
-            String returnVerdi = (e.Error == null && !e.Cancelled) ? Krypto.AES_decrypt(e.Result) : null;
+            String returnVerdi = null;
+            try { returnVerdi = (e.Error == null && !e.Cancelled) ? Krypto.AES_decrypt(e.Result) : null; } catch (Exception) { }
 
             // Only the exact decrypted reply "OK" counts as success; anything else, including
             // null, shows the generic error.

@@ -90,6 +90,7 @@ namespace Talsalia
                 Padding = new Thickness(20, 20),
                 VerticalOptions = LayoutOptions.Center
             };
+            registreringWrap.Children.Add(melding_tekst);
             registreringWrap.Children.Add(tlfWrap);
 
             Frame registreringFrame = new Frame { CornerRadius = 10, Opacity = 0.9, HasShadow = false, BackgroundColor = Globals.BakgrunnsFarge };

@@ -16,9 +16,9 @@ namespace Talsalia
         public static readonly BindableProperty HasColorProperty =
                      BindableProperty.Create(propertyName: "HasColor", returnType: typeof(Color), declaringType: typeof(CustomSwitchCell), defaultValue: Color.Red);
 
-        public bool HasColor
+        public Color HasColor
         {
-            get { return (bool)GetValue(HasColorProperty); }
+            get { return (Color)GetValue(HasColorProperty); }
             set { SetValue(HasColorProperty, value); }
         }
     }

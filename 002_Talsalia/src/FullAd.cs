@@ -20,6 +20,9 @@ namespace Talsalia
             {
                 
 
+                // Removed first, so calls made before an ad loads do not attach the handlers again.
+                MarcTron.Plugin.CrossMTAdmob.Current.OnInterstitialLoaded -= Current_OnInterstitialLoaded1;
+                MarcTron.Plugin.CrossMTAdmob.Current.OnInterstitialClosed -= Current_OnInterstitialClosed;
                 MarcTron.Plugin.CrossMTAdmob.Current.OnInterstitialLoaded += Current_OnInterstitialLoaded1;
                 MarcTron.Plugin.CrossMTAdmob.Current.OnInterstitialClosed += Current_OnInterstitialClosed;
                 if(Device.RuntimePlatform=="Android")

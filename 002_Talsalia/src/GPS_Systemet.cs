@@ -409,9 +409,9 @@ namespace Talsalia
             double lon1 = longitude;
             double theta = lon1 - lon2;
             double dist = Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2)) + Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta));
-            // Rounding can push the cosine a little above 1 for identical points, and Acos then
-            // returns NaN.
-            dist = Math.Acos(dist);
+            // Rounding can push the cosine a little above 1 for identical points, so it is capped
+            // at 1 before Acos, which would return NaN.
+            dist = Math.Acos(Math.Min(dist, 1));
             dist = rad2deg(dist);
             // Degrees × 60 gives nautical miles, and × 1.1515 gives statute miles; 1° is about
             // 69.09 miles.
@@ -428,8 +428,7 @@ namespace Talsalia
             {
                 dist = dist * 0.8684;
             }
-            // Rounds half to even, e.g. 2.5 becomes 2. Convert.ToInt32 throws OverflowException on
-            // NaN.
+            // Rounds half to even, e.g. 2.5 becomes 2.
             return Convert.ToInt32(dist);
         }
 
@@ -443,7 +442,7 @@ namespace Talsalia
             double lon1 = longitude;
             double theta = lon1 - lon2;
             double dist = Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2)) + Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta));
-            dist = Math.Acos(dist);
+            dist = Math.Acos(Math.Min(dist, 1));
             dist = rad2deg(dist);
             dist = dist * 60 * 1.1515;
             if (unit == 'K')

@@ -13,7 +13,7 @@ namespace Talsalia
     /// </summary>
     public class GlemtPassordUI_Step2 : ContentPage
     {
-        private string _telefon_nr;
+        private string _telefon_nr, sendt_passord;
         private int _retnr;
         private Entry endrings_kode_field, pass_field_1;
 
@@ -56,9 +56,8 @@ namespace Talsalia
             wrap_4_comp.Children.Add(pass_field_2, 1, 2);
             submit_knapp.Clicked += (sender, e) =>
             {
-                // Only null fields are caught; a field cleared after typing may hold an empty
-                // string and still pass on to the server.
-                if (pass_field_1.Text == null || pass_field_2.Text == null || endrings_kode_field.Text == null)
+                // A field that is empty, or cleared after typing, is caught here.
+                if (string.IsNullOrEmpty(pass_field_1.Text) || string.IsNullOrEmpty(pass_field_2.Text) || string.IsNullOrEmpty(endrings_kode_field.Text))
                 {
                     UserDialogs.Instance.Alert(i18n.Tekst("EMPTY_FIELDS"));
                 }
@@ -76,7 +75,7 @@ namespace Talsalia
                         // Sends the number and area code passed to this page, not the stored
                         // globals; the globals are only replaced once the server accepts the
                         // change.
-                        server_comm.EndrePassord(retEndrePassord, tel_nr, pass_field_1.Text, endrings_kode_field.Text, retnr);
+                        server_comm.EndrePassord(retEndrePassord, tel_nr, sendt_passord = pass_field_1.Text, endrings_kode_field.Text, retnr);
                     }
                 }
             };
@@ -132,9 +131,8 @@ namespace Talsalia
                     // The stored number and password are overwritten only after the server
                     // confirms the change, so a rejected code leaves the old login intact.
                     Globals.TelNummer = _telefon_nr;
-                    // Reads the field at reply time, so text edited while the request was running
-                    // is what gets stored and used to log in.
-                    Globals.Passord = pass_field_1.Text;
+                    // The password that was sent, not the field as it reads now.
+                    Globals.Passord = sendt_passord;
                     Login login_obj = new Login();
                     Globals.BrukerLoginVerifisert = true;
                     login_obj.GoLogin(Globals.TelNummer, Globals.Passord, _retnr);

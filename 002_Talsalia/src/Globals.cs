@@ -27,7 +27,7 @@ namespace Talsalia
         /// <summary>The login part of every request that needs one: the stored number, password and calling code.</summary>
         public static string HTTPLoginVariabler()
         {
-            return "telefon=" + TelNummer + "&passord=" + Passord + "&retning=" + RetningsKode;
+            return "telefon=" + TelNummer + "&passord=" + ServerKommunikasjon.Verdi(Passord) + "&retning=" + RetningsKode;
         }
 
         public static string RessursSti()

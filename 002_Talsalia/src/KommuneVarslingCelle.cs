@@ -41,7 +41,7 @@ namespace Talsalia
             };
             // The fixed source is only a fallback: the Bilde binding below replaces it with the
             // tick or untick image once the item sets Bilde.
-            Image bildeTapp = new Image { Source = Globals.SettBilde(Globals.RessursSti() + "tap.png "), HorizontalOptions = LayoutOptions.End, HeightRequest = 20 };
+            Image bildeTapp = new Image { Source = Globals.SettBilde(Globals.RessursSti() + "tap.png"), HorizontalOptions = LayoutOptions.End, HeightRequest = 20 };
                 bildeTapp.SetBinding(Image.SourceProperty, "Bilde");
 
             var listeLayout = new StackLayout

@@ -68,8 +68,8 @@ namespace Talsalia
             try
             {
                 string serv_response = Krypto.AES_decrypt(e.Result);
-                // Only WebException is caught, so a decryption or parsing failure escapes this
-                // async void handler.
+                // A failed request makes e.Result throw a TargetInvocationException around the
+                // WebException; a decryption or parsing failure escapes this async void handler.
                 if (serv_response.Split('|')[0] == "APP_ERR")
                 {
                     UserDialogs.Instance.Alert("Nettverksfeil: " + serv_response.Split('|')[1] + ". Vennligst kontakt kundeservice på: support@kundeservice.example");
@@ -153,9 +153,9 @@ namespace Talsalia
                         // anything else throws.
                         Globals.sms_varsling = Convert.ToBoolean(serv_response.Split('|')[16]);
                         Globals.push_varsling = Convert.ToBoolean(serv_response.Split('|')[15]);
-                        // Convert.ToInt16 throws for values outside -32768 to 32767.
+                        // Convert.ToInt16 throws for a radius outside -32768 to 32767.
                         Globals.gps_radius = Convert.ToInt16(serv_response.Split('|')[14]);
-                        Globals.DinePoeng = Convert.ToInt16(serv_response.Split('|')[17]);
+                        Globals.DinePoeng = Convert.ToInt32(serv_response.Split('|')[17]);
 
                         Globals.LosInnKode = Convert.ToBoolean(serv_response.Split('|')[18]);
                         
@@ -182,12 +182,12 @@ namespace Talsalia
                     UserDialogs.Instance.Alert(i18n.Tekst("UNKNOWN_ERROR") + ": " + e.Result);
                 }
             }
-            catch (System.Net.WebException err)
+            catch (System.Reflection.TargetInvocationException err) when (err.InnerException is System.Net.WebException)
             {
-                UserDialogs.Instance.Alert(i18n.Tekst("CANNOT_CONNECT_TO_SERVER") + ": " + err.InnerException?.ToString());
+                UserDialogs.Instance.Alert(i18n.Tekst("CANNOT_CONNECT_TO_SERVER") + ": " + err.InnerException.InnerException?.ToString());
+                return;
             }
-            // Decrypts again after every branch; this also runs on the early return for the
-            // missing-location case.
+            // Decrypts again after every branch that does not return early.
             PKDebugger.ConsoleOutput("Me har motteke data frå tjenaren: "+ Krypto.AES_decrypt(e.Result));
         }
     }

@@ -236,10 +236,10 @@ namespace Talsalia
                     return;
                 }
                 // This runs before the empty and length checks, so a null field gives 0 here and
-                // is caught below, while letters or numbers beyond int range throw and are
-                // reported through the catch as "Msg: ...". A leading zero is lost, so "0123456"
-                // becomes 123456.
-                int login = Convert.ToInt32(this.login_field.Text);
+                // is caught below, while letters or numbers beyond long range throw and are
+                // reported through the catch as "Msg: ...". The number is sent as typed, so a
+                // leading zero stays.
+                long login = Convert.ToInt64(this.login_field.Text);
                 // This comparison comes first, so two empty fields count as a match and then fall
                 // through to the null check.
                 if (password != repeaded_pwd_field)
@@ -278,7 +278,7 @@ namespace Talsalia
 
                     // The page itself is passed along so the registration code can report back to
                     // it.
-                    reg.RegistrerBruker(login, this.pwd_field.Text, yadada, this.navn_field.Text,this);
+                    reg.RegistrerBruker(this.login_field.Text, this.pwd_field.Text, yadada, this.navn_field.Text,this);
                 }
             }
             catch (Exception message)

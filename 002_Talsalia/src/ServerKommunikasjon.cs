@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Net;
 using System.Net.Http;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -22,6 +23,12 @@ namespace Talsalia
             }
             return new string(bytes.Select(b => chars[b % chars.Length]).ToArray());
         }
+        /// <summary>
+        /// Percent-encodes what would split or change a typed query value ('%', '&', '=', '+');
+        /// HentServerData still replaces |#'" in it.
+        /// </summary>
+        internal static string Verdi(string tekst) => tekst?.Replace("%", "%25").Replace("&", "%26").Replace("=", "%3D").Replace("+", "%2B");
+
         private async Task<bool> HentServerData(string data, String page, String load_text, DownloadStringCompletedEventHandler callback)
         {
             var unixTimestamp = (long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalSeconds;
@@ -71,7 +78,7 @@ namespace Talsalia
 
         public async void SendErrorHjem(string errmsg)
         {
-            HentServerData("p=error_report&msg=" + errmsg+"&telefon="+Globals.TelNummer+"&cc="+Globals.RetningsKode, "vs.php", null, null);
+            HentServerData("p=error_report&msg=" + Verdi(errmsg)+"&telefon="+Globals.TelNummer+"&cc="+Globals.RetningsKode, "vs.php", null, null);
         }
 
         public async void VeksleInnPoeng(DownloadStringCompletedEventHandler cb)
@@ -101,7 +108,7 @@ namespace Talsalia
 
         public async void PostKommentar(string melding,int kontroll_id,DownloadStringCompletedEventHandler cb)
         {
-            HentServerData(Globals.HTTPLoginVariabler() + "&p=pk&melding="+melding+"&kid="+kontroll_id.ToString()+"&lat="+GPS_Systemet.HentLatitude().ToString()+"&lon="+GPS_Systemet.HentLongitude().ToString(), "vs.php", "Lagrer kommentar...", cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&p=pk&melding="+Verdi(melding)+"&kid="+kontroll_id.ToString()+"&lat="+GPS_Systemet.HentLatitude().ToString(CultureInfo.InvariantCulture)+"&lon="+GPS_Systemet.HentLongitude().ToString(CultureInfo.InvariantCulture), "vs.php", "Lagrer kommentar...", cb);
         }
 
         public async void HentKommentarer(int kontroll_id,DownloadStringCompletedEventHandler cb, bool? vis_loading = true)
@@ -142,7 +149,7 @@ namespace Talsalia
 
             if (!vis_loading_text)
                 vis_text = null;
-            await HentServerData(Globals.HTTPLoginVariabler()+"&lat="+GPS_Systemet.HentLatitude().ToString()+"&lon="+GPS_Systemet.HentLongitude().ToString()+"&p=hk", "vs.php", vis_text, cb);
+            await HentServerData(Globals.HTTPLoginVariabler()+"&lat="+GPS_Systemet.HentLatitude().ToString(CultureInfo.InvariantCulture)+"&lon="+GPS_Systemet.HentLongitude().ToString(CultureInfo.InvariantCulture)+"&p=hk", "vs.php", vis_text, cb);
         }
 
         public async void HentPredefinedKontroller(DownloadStringCompletedEventHandler cb, string lat, string lon)
@@ -160,7 +167,7 @@ namespace Talsalia
         public async void RapporterFalskKontroll(DownloadStringCompletedEventHandler cb, int kart_id)
         {
             await GPS_Systemet.oppdaterKordinatermLoading();
-            HentServerData(Globals.HTTPLoginVariabler() + "&kid=" + kart_id.ToString() +"&lat="+GPS_Systemet.HentLatitude().ToString() +"&lon="+GPS_Systemet.HentLongitude().ToString()+ "&p=rfk", "vs.php","Rapporterer kontroll...",cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&kid=" + kart_id.ToString() +"&lat="+GPS_Systemet.HentLatitude().ToString(CultureInfo.InvariantCulture) +"&lon="+GPS_Systemet.HentLongitude().ToString(CultureInfo.InvariantCulture)+ "&p=rfk", "vs.php","Rapporterer kontroll...",cb);
         }
 
         public async void HentKartPolygons(DownloadStringCompletedEventHandler cb, int kart_id)
@@ -170,19 +177,19 @@ namespace Talsalia
 
         public async void HentKontrollRegistreringInfo(DownloadStringCompletedEventHandler cb, double lat, double lon)
         {
-            HentServerData(Globals.HTTPLoginVariabler() + "&p=hkri&lat="+lat.ToString()+"&lon="+lon.ToString(), "vs.php", i18n.Tekst("RETRIEVING_CHECKPOINT_INFO"), cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&p=hkri&lat="+lat.ToString(CultureInfo.InvariantCulture)+"&lon="+lon.ToString(CultureInfo.InvariantCulture), "vs.php", i18n.Tekst("RETRIEVING_CHECKPOINT_INFO"), cb);
         }
 
         public async Task<int> RegistrerKontroll(DownloadStringCompletedEventHandler cb, String melding, double lat, double lon, double user_lat, double user_lon, int kontroll_type, String fartsgrense, String bildefil)
         {
             PKDebugger.ConsoleOutput("[HENTSERVERDATA] Debug bildefil: " + bildefil);
-            await HentServerData(Globals.HTTPLoginVariabler() + "&p=rk&melding="+melding+"&kontroll_lat="+lat.ToString()+"&kontroll_lon="+lon.ToString()+"&user_lat="+user_lat.ToString()+"&user_lon="+user_lon.ToString()+"&type_kontroll_id="+kontroll_type.ToString()+"&fartsgrense="+fartsgrense + "&bilde=" + bildefil, "vs.php", i18n.Tekst("REGISTERING_CHECKPOINT"), cb);
+            await HentServerData(Globals.HTTPLoginVariabler() + "&p=rk&melding="+Verdi(melding)+"&kontroll_lat="+lat.ToString(CultureInfo.InvariantCulture)+"&kontroll_lon="+lon.ToString(CultureInfo.InvariantCulture)+"&user_lat="+user_lat.ToString(CultureInfo.InvariantCulture)+"&user_lon="+user_lon.ToString(CultureInfo.InvariantCulture)+"&type_kontroll_id="+kontroll_type.ToString()+"&fartsgrense="+fartsgrense + "&bilde=" + Verdi(bildefil), "vs.php", i18n.Tekst("REGISTERING_CHECKPOINT"), cb);
             return 0;
         }
 
         public async void RingInnKontroll(DownloadStringCompletedEventHandler cb, string melding, double lat, double lon, double user_lat, double user_lon)
         {
-            HentServerData(Globals.HTTPLoginVariabler() + "&p=reg_kontroll_call&melding=" + melding + "&kontroll_lat=" + lat.ToString() + "&kontroll_lon=" + lon.ToString() + "&user_lat=" + user_lat.ToString() + "&user_lon=" + user_lon.ToString() + "&type_kontroll_id=1", "vs.php", i18n.Tekst("CALLING_CALLCENTER"), cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&p=reg_kontroll_call&melding=" + Verdi(melding) + "&kontroll_lat=" + lat.ToString(CultureInfo.InvariantCulture) + "&kontroll_lon=" + lon.ToString(CultureInfo.InvariantCulture) + "&user_lat=" + user_lat.ToString(CultureInfo.InvariantCulture) + "&user_lon=" + user_lon.ToString(CultureInfo.InvariantCulture) + "&type_kontroll_id=1", "vs.php", i18n.Tekst("CALLING_CALLCENTER"), cb);
         }
 
        
@@ -194,7 +201,7 @@ namespace Talsalia
 
         public async void EndrePassord(DownloadStringCompletedEventHandler cb, string telefon, string passord, string endringskode, int retningskode)
         {
-            HentServerData("p=ep&telefon="+telefon+"&passord="+passord+"&endringskode="+endringskode+"&retning="+retningskode.ToString(), "vs.php", i18n.Tekst("CHANGING_YOUR_PWD"), cb);
+            HentServerData("p=ep&telefon="+telefon+"&passord="+Verdi(passord)+"&endringskode="+endringskode+"&retning="+retningskode.ToString(), "vs.php", i18n.Tekst("CHANGING_YOUR_PWD"), cb);
         }
 
  
@@ -226,7 +233,7 @@ namespace Talsalia
 
         public async void RegistrerSivilbilData(DownloadStringCompletedEventHandler cb,string regnr,string bildeid, double lat, double lon)
         {
-            HentServerData(Globals.HTTPLoginVariabler() + "&p=rsd&lat="+lat.ToString() +"&lon="+lon.ToString()+"&bildenavn="+bildeid+"&regnr="+regnr, "sivil.php","Registrerer sivilbil data...", cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&p=rsd&lat="+lat.ToString(CultureInfo.InvariantCulture) +"&lon="+lon.ToString(CultureInfo.InvariantCulture)+"&bildenavn="+bildeid+"&regnr="+regnr, "sivil.php","Registrerer sivilbil data...", cb);
         }
 
 
@@ -241,7 +248,7 @@ namespace Talsalia
 
         public async void HentGPSKontroller(DownloadStringCompletedEventHandler cb, double lat, double lon)
         {
-            HentServerData(Globals.HTTPLoginVariabler()+ "&p=gps_kontroller&lat="+lat.ToString()+"&lon="+lon.ToString()+"&vr="+Globals.Visningsradius.ToString()+"&speed="+Globals.speed.ToString(), "vs.php", null, cb);
+            HentServerData(Globals.HTTPLoginVariabler()+ "&p=gps_kontroller&lat="+lat.ToString(CultureInfo.InvariantCulture)+"&lon="+lon.ToString(CultureInfo.InvariantCulture)+"&vr="+Globals.Visningsradius.ToString()+"&speed="+Globals.speed.ToString(), "vs.php", null, cb);
         }
 
         public async void SendAktiveringsSMS()
@@ -261,7 +268,7 @@ namespace Talsalia
         public async void BekreftKontroll(DownloadStringCompletedEventHandler cb, int kontroll_id)
         {
             await GPS_Systemet.oppdaterKordinater(false);
-            HentServerData(Globals.HTTPLoginVariabler() +"&p=bekreft_kontroll&lat="+GPS_Systemet.HentLatitude().ToString()+"&lon="+GPS_Systemet.HentLongitude().ToString()+"&kid="+kontroll_id.ToString(), "vs.php", i18n.Tekst("REGISTERING"), cb);
+            HentServerData(Globals.HTTPLoginVariabler() +"&p=bekreft_kontroll&lat="+GPS_Systemet.HentLatitude().ToString(CultureInfo.InvariantCulture)+"&lon="+GPS_Systemet.HentLongitude().ToString(CultureInfo.InvariantCulture)+"&kid="+kontroll_id.ToString(), "vs.php", i18n.Tekst("REGISTERING"), cb);
         }
         public async void KontrollAvsluttet(DownloadStringCompletedEventHandler cb, int kontroll_id)
         {
@@ -275,11 +282,11 @@ namespace Talsalia
 
         public async void HentLocation(DownloadStringCompletedEventHandler cb, double latitude, double longitude)
         {
-            HentServerData(Globals.HTTPLoginVariabler() + "&p=hent_loc&lat=" + latitude.ToString()+"&speed="+Globals.speed.ToString()+"&lon=" + longitude.ToString(), "app.php", null, cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&p=hent_loc&lat=" + latitude.ToString(CultureInfo.InvariantCulture)+"&speed="+Globals.speed.ToString()+"&lon=" + longitude.ToString(CultureInfo.InvariantCulture), "app.php", null, cb);
         }
         public async void HentFartsgrense(DownloadStringCompletedEventHandler cb, double latitude, double longitude)
         {
-            HentServerData(Globals.HTTPLoginVariabler() + "&p=hent_fartsgrense&&lat=" + latitude.ToString() + "&lon=" + longitude.ToString(), "app.php", null, cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&p=hent_fartsgrense&&lat=" + latitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + longitude.ToString(CultureInfo.InvariantCulture), "app.php", null, cb);
         }
 
 
@@ -303,9 +310,9 @@ namespace Talsalia
             HentServerData(Globals.HTTPLoginVariabler() + "&p=hent_botesatser", "app.php", null, cb);
         }
 
-        public void Registrer(int tel, string pwd, int country_code, string navn,DownloadStringCompletedEventHandler cb)
+        public void Registrer(string tel, string pwd, int country_code, string navn,DownloadStringCompletedEventHandler cb)
         {
-            HentServerData("telefon=" + tel + "&passord=" + pwd + "&cc=" + country_code.ToString() + "&p=r&navn="+navn+"&lang="+Globals.Language, "vs.php", i18n.Tekst("REGISTERING"), cb);
+            HentServerData("telefon=" + tel + "&passord=" + Verdi(pwd) + "&cc=" + country_code.ToString() + "&p=r&navn="+Verdi(navn)+"&lang="+Globals.Language, "vs.php", i18n.Tekst("REGISTERING"), cb);
         }
 
         public async void AktiverBrukerkonto(string bruker_id, string aktiverings_kode, DownloadStringCompletedEventHandler cb)
@@ -320,7 +327,7 @@ namespace Talsalia
 
         public async void LagrePolygon(string polygoner, string navn, DownloadStringCompletedEventHandler cb)
         {
-           HentServerData(Globals.HTTPLoginVariabler()+ "&p=lp&polygon="+polygoner+"&navn="+navn, "vs.php",i18n.Tekst("SAVING_MAP"), cb);
+           HentServerData(Globals.HTTPLoginVariabler()+ "&p=lp&polygon="+polygoner+"&navn="+Verdi(navn), "vs.php",i18n.Tekst("SAVING_MAP"), cb);
             
         }
         public async void OppdaterPolygon(string polygoner, int kid, DownloadStringCompletedEventHandler cb)
@@ -331,7 +338,7 @@ namespace Talsalia
 
         public async void LosInnKupong(string kupong, DownloadStringCompletedEventHandler cb)
         {
-            HentServerData(Globals.HTTPLoginVariabler() + "&p=losinnkupong&kode="+kupong+"&uid="+Globals.brukerid.ToString(), "vs.php", i18n.Tekst("REDEEMING_CODE"), cb);
+            HentServerData(Globals.HTTPLoginVariabler() + "&p=losinnkupong&kode="+Verdi(kupong)+"&uid="+Globals.brukerid.ToString(), "vs.php", i18n.Tekst("REDEEMING_CODE"), cb);
         }
 
         public async void PaameldKommune(int kommune_id, DownloadStringCompletedEventHandler cb)
@@ -409,7 +416,7 @@ namespace Talsalia
             Globals.tel = tel;
             Globals.pwd = passord;
             Globals.LoggetInnLagret = false;
-                await HentServerData("telefon=" + tel + "&passord=" + passord + "&p=l&token=" + Globals.FCM_TOKEN + "&retning=" + retningsnr.ToString() +"&lang="+Globals.Language+"&deviceident="+Globals.DeviceIdentifier, "vs.php", null, cb);
+                await HentServerData("telefon=" + tel + "&passord=" + Verdi(passord) + "&p=l&token=" + Globals.FCM_TOKEN + "&retning=" + retningsnr.ToString() +"&lang="+Globals.Language+"&deviceident="+Globals.DeviceIdentifier, "vs.php", null, cb);
             
         }
     }

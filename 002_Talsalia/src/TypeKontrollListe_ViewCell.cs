@@ -25,7 +25,7 @@ namespace Talsalia
             TapImage.SetBinding(Image.SourceProperty, "ImageSource");
             // The width comes from the item's Bredde value, so WidthRequest 40 only applies until
             // that binding supplies a value.
-            TapImage.SetBinding(VisualElement.WidthProperty, "Bredde");
+            TapImage.SetBinding(VisualElement.WidthRequestProperty, "Bredde");
 
 
             Label KontrollTypeLabel = new Label

@@ -106,13 +106,11 @@ namespace TalsaliaServer
             Q q = new();
             try
             {
-                string last = null;
                 foreach (var part in Krypto.AES_decrypt(Uri.UnescapeDataString(i < 0 ? "" : rawUrl[(i + 1)..])).Split('&'))
                 {
                     int eq = part.IndexOf('=');
                     string key = eq > 0 ? part[..eq] : null;
-                    if (key != null && Params.Contains(key)) { if (q.TryAdd(key, part[(eq + 1)..])) last = key; }   // the first of a repeated name wins
-                    else if (last != null && FreeText.Contains(last)) q[last] += "&" + part;   // the app does not escape '&' in typed text
+                    if (key != null && Params.Contains(key)) q.TryAdd(key, WebUtility.UrlDecode(part[(eq + 1)..]));   // the first of a repeated name wins
                 }
             }
             catch (Exception) { return ""; }
@@ -125,10 +123,9 @@ namespace TalsaliaServer
 
         // ---------------------------------------------------------------- app.php commands
 
-        static readonly HashSet<string> FreeText = new() { "passord", "navn", "melding", "msg", "kode" };
-        static readonly HashSet<string> Params = new(FreeText.Concat(("bac z version os tt p telefon retning cc token lang deviceident uid akt_kode auth_kode " +
+        static readonly HashSet<string> Params = new(("passord navn melding msg kode bac z version os tt p telefon retning cc token lang deviceident uid akt_kode auth_kode " +
             "endringskode sms push gps_radius lat lon speed vr kid kontroll_id kontroll_lat kontroll_lon user_lat user_lon type_kontroll_id fartsgrense " +
-            "bilde country fylke_id fylke tki polygon nick skilt transact rorb").Split(' ')));
+            "bilde country fylke_id fylke tki polygon nick skilt transact rorb").Split(' '));
 
         string Dispatch(Q q)
         {
@@ -576,8 +573,8 @@ namespace TalsaliaServer
 
         static string G(Q q, string key) => q.TryGetValue(key, out var v) ? v : "";
         static int? Int(string s) => int.TryParse((s ?? "").Trim(), NumberStyles.Integer, Inv, out int i) ? i : null;
-        /// <summary>A number in the device culture: '.' or ',' as the decimal mark.</summary>
-        static double? Dbl(string s) => double.TryParse((s ?? "").Trim().Replace(',', '.'), NumberStyles.Float, Inv, out double d) ? d : null;
+        /// <summary>A number with '.' as the decimal mark.</summary>
+        static double? Dbl(string s) => double.TryParse((s ?? "").Trim(), NumberStyles.Float, Inv, out double d) ? d : null;
         static (double, double) Pos(Q q, string lat, string lon) => (Dbl(G(q, lat)) ?? 0, Dbl(G(q, lon)) ?? 0);
         static string Co(double d) => d.ToString("0.######", Inv);
         /// <summary>No reply field may hold the separators.</summary>

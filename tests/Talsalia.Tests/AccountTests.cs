@@ -78,6 +78,10 @@ public class AccountTests
         StartOn(phone, "[Log in]");
         phone.Type("Phone number", "41234567");
         phone.Type("(Password)", "feil");
+        phone.Server.Dispose();
+        phone.Tap("[Log in]");
+        phone.WaitForReport("alert: Cannot connect to the server: ");
+        phone.Server.Start();
         phone.Tap("[Log in]");
         phone.WaitForReport("alert: Wrong password");
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Talsalia;
@@ -31,12 +32,13 @@ public class CheckpointTests
         return phone.Host.Platform.Run(() => (VisKontrollUI)Screen.TopPage());
     }
 
-    static Color BarColour(TestPhone phone) => phone.Host.Platform.Run(() => ((NavigationPage)Application.Current.MainPage).BarBackgroundColor);
+    internal static Color BarColour(TestPhone phone) => phone.Host.Platform.Run(() => ((NavigationPage)Application.Current.MainPage).BarBackgroundColor);
 
     [Fact]
     public void CheckpointListShowsRowsRefreshesOpensTheCountryPickerAndReloadsOnAPush()
     {
         using var phone = new TestPhone().RegisterAndLogIn();
+        phone.Host.Platform.Run(() => CultureInfo.CurrentCulture = new CultureInfo("nb-NO"));   // a phone that writes decimal commas
         phone.Tap("Choose alert areas");
         phone.WaitFor("Norway");
         phone.Host.Do("back");
@@ -97,21 +99,25 @@ public class CheckpointTests
     {
         string file = Path.Combine(Path.GetTempPath(), "kontroll-" + Guid.NewGuid().ToString("N") + ".jpg");
         File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 });
-        using var reporter = new TestPhone().RegisterAndLogIn();
+        using var reporter = new TestPhone().RegisterAndLogIn(password: "hemm&lig+1");
         bool progressShown = false;
         Rg.Plugins.Popup.Services.PopupNavigation.Instance.Pushed += (s, popup) => progressShown |= popup is FramskrittsBar;
 
         reporter.Tap("Report new checkpoint");
+        reporter.WaitFor("False or prank reports can get you banned.");
         reporter.Tap("Yes, I understand");
         reporter.Tap("[Choose]");
         reporter.Tap("Technical check");
-        reporter.Type("E.g. laser", "Laser ved Shell");
+        reporter.Type("E.g. laser", "Laser + radar & fotoboks");
         reporter.WaitFor("map at");
         Assert.Null(reporter.Host.Do("mapclick 59.9215 10.758"));
         Assert.Null(reporter.Host.Do("photo " + file));
         reporter.Tap("camera.png");
         reporter.Answer("Take or choose a photo", "Take photo");
         reporter.WaitForReport("camera: " + file);
+        reporter.Tap("camera.png");                     // a second shot, cancelled: the first photo stays
+        reporter.Answer("Take or choose a photo", "Take photo");
+        reporter.WaitForReport("camera: no photo");
         reporter.Tap("Report checkpoint");
         reporter.WaitFor("Thank you!");
         reporter.Tap("facebook_share_button.png");
@@ -120,7 +126,7 @@ public class CheckpointTests
 
         Assert.True(progressShown);
         var k = reporter.Server.State.Checkpoints.Values.Single();
-        Assert.Equal((3, "Laser ved Shell", 59.9215, 10.758), (k.TypeId, k.Message, Math.Round(k.Lat, 4), Math.Round(k.Lon, 4)));
+        Assert.Equal((3, "Laser + radar & fotoboks", 59.9215, 10.758), (k.TypeId, k.Message, Math.Round(k.Lat, 4), Math.Round(k.Lon, 4)));
         Assert.Equal(File.ReadAllBytes(file), reporter.Server.State.Files["kontroller/" + k.Photo]);
 
         reporter.Host.Do("back");
@@ -128,7 +134,7 @@ public class CheckpointTests
         reporter.WaitFor("What kind of checkpoint is it?");
 
         using var other = new TestPhone(server: reporter.Server).RegisterAndLogIn("42222222", "Per Hansen");
-        other.WaitFor("Technical check - Oslo | Laser ved Shell");
+        other.WaitFor("Technical check - Oslo | Laser + radar & fotoboks");
     }
 
     [Fact]
@@ -162,7 +168,7 @@ public class CheckpointTests
     [Fact]
     public void DistanceIsRedUnder11KmOrangeUnder31KmThenGreenInTheListAndOnThePage()
     {
-        using var phone = new TestPhone().RegisterAndLogIn();
+        using var phone = new TestPhone().RegisterAndLogIn(lat: 59.9129);   // where the cosine of a zero distance rounds above 1
         lock (phone.Server.State.Lock) phone.Server.State.FindUser("41234567").GpsRadius = 100;
         foreach (var (km, colour) in new[] { (5.0, Color.Red), (20.0, Color.Orange), (50.0, Color.Green) })
         {
@@ -172,6 +178,10 @@ public class CheckpointTests
             Assert.Equal(colour, phone.Host.Platform.Run(() => page.distanceFromYou.TextColor));
             phone.Host.Do("back");
         }
+
+        phone.AddCheckpoint(59.9129, Lon, "Right here");
+        var here = Open(phone, "Right here");
+        Assert.Equal("Avstand: 0 km", phone.Host.Platform.Run(() => here.distanceFromYou.Text));
     }
 
     [Fact]

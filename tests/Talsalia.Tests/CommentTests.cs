@@ -1,4 +1,6 @@
 using System.Linq;
+using Talsalia.UI;
+using TalsaliaHost;
 using TalsaliaServer;
 using Xunit;
 
@@ -37,6 +39,12 @@ public class CommentTests
         phone.Tap("bell_on.png");
         phone.WaitForReport("alert: You will no longer get notifications");
         Assert.Empty(k.CommentWatchers);
+
+        phone.Host.Do("back");                          // the checkpoint page's arrow follows the compass again
+        var page = phone.Host.Platform.Run(() => (VisKontrollUI)Screen.TopPage());
+        double arrow = phone.Host.Platform.Run(() => page.headingArrow.Rotation);
+        Assert.Null(phone.Host.Do("gps 59.9139 10.76"));   // the phone turns east
+        phone.WaitUntil(_ => phone.Host.Platform.Run(() => page.headingArrow.Rotation) != arrow, "the arrow turned");
     }
 
     [Fact]

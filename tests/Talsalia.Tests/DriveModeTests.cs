@@ -96,7 +96,7 @@ public class DriveModeTests : IDisposable
 
         using var premium = new TestPhone(server: phone.Server, settingsDir: phone.SettingsDir);
         premium.Tap("tab: GPS");
-        foreach (var (near, nearer) in new[] { ("59.896", "59.897"), ("59.8975", "59.8985") })
+        foreach (var (near, nearer) in new[] { ("59.896", "59.899"), ("59.8975", "59.8985") })
         {
             premium.Tap("Start Kjøre-Modus");
             premium.Answer("Menu", "Start map mode");
@@ -130,9 +130,9 @@ public class DriveModeTests : IDisposable
         phone.Tap("OK");
         phone.WaitFor("pin: Oslo - Oslo - Laser ved Slottet at 59.916 10.744");
 
-        Drive(phone, "59.9140 10.7412 50");
-        phone.WaitFor("You are in the checkpoint zone: 272m");
-        phone.WaitFor("map at 59.914 10.7412");
+        Drive(phone, "59.9150 10.7426 50");
+        phone.WaitFor("You are in the checkpoint zone: 136m");
+        phone.WaitFor("map at 59.915 10.7426");
         phone.WaitForReport("sound: gps_kontroll.caf");
 
         phone.Tap("pin: Oslo - Oslo - Laser ved Slottet");
@@ -177,8 +177,12 @@ public class DriveModeTests : IDisposable
     public void TheCheckpointAheadIsShownOnlyWithinTheSetDistanceWhileHeadingTowardsIt()
     {
         using var phone = new TestPhone().RegisterAndLogIn(lat: 59.80, lon: 10.75);
-        phone.AddCheckpoint(59.90, 10.75, "Laser");
+        var laser = phone.AddCheckpoint(59.90, 10.75, "Laser");
+        lock (phone.Server.State.Lock) phone.Server.State.NextCheckpointId = laser.Id * 10;   // the next id holds the first one's digits
         phone.AddCheckpoint(59.96, 10.75, "Radar");
+        phone.Tap("settings2.png");
+        phone.Do("toggle", "Flash on alert");
+        phone.Host.Do("back");
         phone.Tap("tab: GPS");
         StartDemo(phone);
         Drive(phone, "59.830 10.75 80");
@@ -190,15 +194,22 @@ public class DriveModeTests : IDisposable
         Drive(phone, "59.880 10.75 80");        // turned north: ahead at once
         phone.WaitFor("Checkpoint in: 2.2km");
         Drive(phone, "59.897 10.75 80");
-        phone.WaitFor("You are in the checkpoint zone: 334m");
-        Drive(phone, "59.898 10.75 80");
-        phone.WaitFor("You are in the checkpoint zone: 222m");
+        phone.WaitFor("Checkpoint in: 334m");
+        Drive(phone, "59.899 10.75 80");
+        phone.WaitFor("You are in the checkpoint zone: 111m");
+        phone.WaitUntil(_ => CheckpointTests.BarColour(phone) is var c && c.G == 0 && c.R > 0.1 && c.R < 0.9 && c.B > 0.1 && c.B < 0.9, "the bar fading from red to blue");
+        Drive(phone, "59.8995 10.75 80");
+        phone.WaitFor("You are in the checkpoint zone: 56m");
         Assert.Single(phone.Reports(), l => l.Contains("sound: gps_kontroll.caf"));
 
         Drive(phone, "59.903 10.75 80");        // passed, still heading north: behind
         phone.WaitUntil(s => !s.Items.Any(i => i.Text.Contains("checkpoint zone")), "the checkpoint-ahead box gone");
         Drive(phone, "59.920 10.75 80");        // the next one ahead, 4.4 km on
         phone.WaitFor("Checkpoint in: 4.4km");
+
+        lock (phone.Server.State.Lock) phone.Server.State.Checkpoints.Remove(laser.Id);
+        phone.WaitUntil(s => !s.Items.Any(i => i.Text.StartsWith("pin:") && i.Text.Contains("Laser")), "the ended checkpoint's pin gone", 30000);
+        Assert.Contains(phone.Screen.Items, i => i.Text.StartsWith("pin:") && i.Text.Contains("Radar"));
     }
 
     [Theory]

@@ -78,6 +78,13 @@ public class OwnAreaTests
         phone.Answer("Delete area", "3");
         phone.WaitUntil(s => !s.Items.Any(i => i.Text.Contains("Oslo sentrum")), "the list without the area");
         Assert.Empty(Maps(phone));
+
+        phone.Tap("Create new area");
+        Click(phone, "60 10.5", "60 11", "59.8 11", "59.8 10.5");
+        phone.Server.Dispose();
+        phone.Tap("Save");
+        phone.Answer("Name this area", "Oslo sentrum");
+        phone.WaitForReport("alert: Could not save the area.");
     }
 
     [Fact]
@@ -119,5 +126,11 @@ public class OwnAreaTests
         phone.Answer("Edit area", "2");
         var map = (Map)phone.WaitFor("area of 4 points").Items.First(i => i.Text.StartsWith("map")).Target;
         Assert.Equal(drawn, phone.Host.Platform.Run(() => map.MapElements.OfType<Polygon>().Single().Geopath.Select(p => (p.Latitude, p.Longitude)).ToArray()));
+
+        phone.Tap("Clear");
+        Click(phone, "59.91 10.68", "59.92 10.69", "59.9 10.71", "59.89 10.69");
+        phone.Server.Dispose();
+        phone.Tap("Save");
+        phone.WaitForReport("alert: Could not save the area.");
     }
 }

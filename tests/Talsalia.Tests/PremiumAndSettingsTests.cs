@@ -123,10 +123,10 @@ public class PremiumAndSettingsTests
         phone.Tap("[https://www.talsalia.example/privacy]");
         phone.WaitForReport("open: http://trafikkvarsel.example/#privacy-sec");
 
-        user.Points = 12;
+        user.Points = 40000;
         using var again = new TestPhone(phone.Server, phone.SettingsDir);
         again.Tap("settings2.png");
-        foreach (var setting in new[] { "Your points: 12", "SMS alerts: on", "Push notifications: off", "Flash on alert: on", "Keep screen on: on", "Night mode: on" })
+        foreach (var setting in new[] { "Your points: 40000", "SMS alerts: on", "Push notifications: off", "Flash on alert: on", "Keep screen on: on", "Night mode: on" })
             again.WaitFor(setting);
         Assert.Equal(Color.FromRgb(28, 28, 28), Globals.BakgrunnsFarge);
         again.Host.Do("back");

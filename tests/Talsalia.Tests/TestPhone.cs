@@ -29,6 +29,7 @@ public sealed class TestPhone : IDisposable
         lock (Phone.Dialogs) Phone.Dialogs.Clear();
         lock (Phone.Log) Phone.Log.Clear();
         Phone.NextPhoto = null;
+        Phone.Permissions.Remove("Photos");
         Phone.Loading = null;
         Phone.GpsEnabled = true;
         Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync().Wait();

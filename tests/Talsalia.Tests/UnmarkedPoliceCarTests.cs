@@ -83,19 +83,25 @@ public class UnmarkedPoliceCarTests
     }
 
     [Fact]
-    public void OnlyTwoLettersAndFiveDigitsAreSearched()
+    public void OnlyTwoLettersAndFiveDigitsAreSearchedAndAPhotoTakenNeedsOnlyTheCamera()
     {
         using var phone = new TestPhone().RegisterAndLogIn();
+        StandIns.Phone.Permissions["Photos"] = "Denied";
         OpenSearchPage(phone);
+        phone.Host.Do("photo " + PhotoFile());
         foreach (var (typed, searched) in new[] { ("B1234", false), ("ab 12345", true) })
         {
             lock (StandIns.Phone.Log) StandIns.Phone.Log.Clear();
             Search(phone, typed);
             if (searched)
-                phone.Answer("not in our database", "2");
+                phone.Answer("not in our database", "1");
             else
                 phone.WaitForReport("alert: Error: Enter the registration number as two letters and five digits");
         }
+        phone.Answer("Take or choose a photo", "Take photo");
+        phone.WaitForReport("alert: OK: Thanks! The photo of the car has been submitted.");
+        lock (phone.Server.State.Lock)
+            Assert.True(phone.Server.State.Cars.ContainsKey("AB12345"));
     }
 
     [Fact]
@@ -108,10 +114,15 @@ public class UnmarkedPoliceCarTests
 
         phone.Tap("row: CD54321 | Farge: Blue, modell: 2019 | Volvo V90 | 235HK [no_image.png]");
         phone.WaitFor("image: no_image.png");
-        phone.Host.Do("photo " + PhotoFile());
-        phone.Tap("[Last opp nytt bilde]");
-        phone.Answer("Take or choose a photo", "2");
-        phone.WaitForReport("alert: OK: Thanks! The photo of the car has been submitted.");
+        StandIns.Phone.Permissions["Photos"] = "Denied";
+        foreach (var (serverUp, alert) in new[] { (false, "Could not upload the image."), (true, "Thanks! The photo of the car has been submitted.") })
+        {
+            if (serverUp) phone.Server.Start(); else phone.Server.Dispose();
+            phone.Host.Do("photo " + PhotoFile());
+            phone.Tap("[Last opp nytt bilde]");
+            phone.Answer("Take or choose a photo", "Take photo");
+            phone.WaitForReport("alert: OK: " + alert);
+        }
         lock (phone.Server.State.Lock)
             Assert.Matches("^[0-9]+_CD54321.jpg$", phone.Server.State.Cars["CD54321"].Full);
     }

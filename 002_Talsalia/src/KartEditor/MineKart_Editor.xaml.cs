@@ -199,6 +199,7 @@ namespace Talsalia.KartEditor
                         catch (Exception)
                         {
                             PKDebugger.ConsoleOutput("(EEE) Kan ikke opprette kart...");
+                            UserDialogs.Instance.Alert(i18n.Tekst("COULD_NOT_CREATE_MAP"));
                         }
                     });
                 }
@@ -224,7 +225,7 @@ namespace Talsalia.KartEditor
                             UserDialogs.Instance.Alert(i18n.Tekst("COULD_NOT_CREATE_MAP"));
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception) { UserDialogs.Instance.Alert(i18n.Tekst("COULD_NOT_CREATE_MAP")); }
                 });
             }
 

@@ -10,16 +10,16 @@ namespace Talsalia.UI
             InitializeComponent();
 
             // The label's {Binding Text} resolves against this control, so it follows its own Text
-            // property.
-            BindingContext = this;
+            // property, while the control itself keeps the binding context its page gives it.
+            Content.BindingContext = this;
         }
 
         public static BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(ButtonWithImage), "", propertyChanged: OnTextChanged);
         private string _text;
         public string Text
         {
-            get { return _text; }
-            set { _text = value; lblText.Text = value; }
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
         }
 
         public static BindableProperty ImageSourceProperty
@@ -30,8 +30,8 @@ namespace Talsalia.UI
 
         public string ImageSource
         {
-            get => _imagesource;
-            set { _imagesource = value; img.Source = value; }
+            get => (string)GetValue(ImageSourceProperty);
+            set => SetValue(ImageSourceProperty, value);
          }
 
 
@@ -39,8 +39,8 @@ namespace Talsalia.UI
         private static void OnTextChanged(BindableObject bindable, object oldValue, object newValue)
         {
             ButtonWithImage btnno = (ButtonWithImage)bindable;
-            // Bound or styled values go through TextProperty and arrive here, not through the Text
-            // setter; a null value leaves the label empty.
+            // Values set through the Text setter, a binding or a style all arrive here; a null value
+            // leaves the label empty.
             btnno.lblText.Text = newValue?.ToString();
         }
         private static void OnImagesourceChanged(BindableObject bindable, object oldValue, object newValue)

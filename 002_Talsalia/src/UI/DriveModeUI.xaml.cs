@@ -52,9 +52,9 @@ namespace Talsalia.UI
                 // = 0.5, halfway between the two colours; at 500 ms it is 0, giving pure c1.
                 double timeRat = (Math.Abs(bski - halfCycle) / (double)halfCycle);
 
-                double r = ((short)Math.Round((c2.R - c1.R) * timeRat)) + c1.R;
-                double g = ((short)Math.Round((c2.G - c1.G) * timeRat)) + c1.G;
-                double b = ((short)Math.Round((c2.B - c1.B) * timeRat)) + c1.B;
+                double r = (c2.R - c1.R) * timeRat + c1.R;
+                double g = (c2.G - c1.G) * timeRat + c1.G;
+                double b = (c2.B - c1.B) * timeRat + c1.B;
                 counter++;
 
                 var _navigationBar = Application.Current.MainPage as NavigationPage;
@@ -289,15 +289,14 @@ namespace Talsalia.UI
         }
 
         /// <summary>
-        /// Iterates over a copy because entries are removed from pinLista during the loop. The
-        /// match is a substring test, so a kid counts as present if its digits appear anywhere in
-        /// linje.
+        /// Iterates over a copy because entries are removed from pinLista during the loop. A kid
+        /// counts as present if a record in linje ('#'-separated) has it as its first '|' field.
         /// </summary>
         public void RenskGamleKontroller(String linje)
         {
             foreach (PinKontrollerData _pin in pinLista.ToList())
             {
-                if (!linje.Contains(_pin.kid.ToString()))//hvis våre lagrede ikker ikke eksisterer på kontrollder mottatt
+                if (!linje.Split('#').Any(r => r.Split('|')[0] == _pin.kid.ToString()))//hvis våre lagrede ikker ikke eksisterer på kontrollder mottatt
                 {
                     PKDebugger.ConsoleOutput("(!!!) DENNE KONTORLLEN FINNES IKKE LENGER, SKAL FJERNES FRA MAP OG LISTE!");
                     // The pin is also removed again by the Remove handler in

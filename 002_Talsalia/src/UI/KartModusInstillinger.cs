@@ -294,7 +294,7 @@ namespace Talsalia.UI
                 BackgroundColor = Globals.BakgrunnsFarge
             };
             scrollView.Content = s;
-            frame.Content = s;
+            frame.Content = scrollView;
 
 
             var stack = new StackLayout();

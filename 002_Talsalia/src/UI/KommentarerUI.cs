@@ -59,9 +59,10 @@ namespace Talsalia.UI
 
         private async void msgOkAction(PromptResult obj)
         {
-            // Only comments longer than 4 characters are posted, so shorter text is dropped
-            // without a message. Coordinates are refreshed before posting.
-            if (obj.Text.Length > 4)
+            // Only comments longer than 4 characters are posted, and only when the user sent them,
+            // so shorter text is dropped without a message. Coordinates are refreshed before
+            // posting.
+            if (obj.Ok && obj.Text.Length > 4)
             {
                 await GPS_Systemet.oppdaterKordinater(true);
 

@@ -78,9 +78,9 @@ namespace Talsalia.UI
                 // is reached.
                 long cSec = (sw.ElapsedMilliseconds % (CycleTime_ms));
                 double factor = ((double)(Math.Abs(cSec - halfCycle)) / ((double)halfCycle));
-                double r = (short)(Math.Round((double)(c2.R - c1.R) * factor) + c1.R);
-                double g = (short)(Math.Round((double)(c2.G - c1.G) * factor) + c1.G);
-                double b = (short)(Math.Round((double)(c2.B - c1.B) * factor) + c1.B);
+                double r = (c2.R - c1.R) * factor + c1.R;
+                double g = (c2.G - c1.G) * factor + c1.G;
+                double b = (c2.B - c1.B) * factor + c1.B;
                 counter++;
                 
                 // The cast assumes the main page is a NavigationPage.

@@ -17,6 +17,8 @@ namespace Talsalia.UI
     public class SokHovedUI : ContentPage
     {
         private FramskrittsbarSivil framSkrittbarUI; 
+        /// <summary>The plate last sent to the server; a photo for an unknown plate is uploaded under it.</summary>
+        private string sokt_regnr;
        /// <summary>
        /// MaxLength 7 matches the two letters plus five digits that the search pattern requires.
        /// </summary>
@@ -146,7 +148,7 @@ namespace Talsalia.UI
 
                         // The result arrives in sivilbilerSokFerdig as a string that must be
                         // decrypted before use.
-                        serverKom.SokEtterSivilbil(new DownloadStringCompletedEventHandler(this.sivilbilerSokFerdig), regnrsok.Text);
+                        serverKom.SokEtterSivilbil(new DownloadStringCompletedEventHandler(this.sivilbilerSokFerdig), sokt_regnr = regnrsok.Text);
                     }
                 }
             };
@@ -184,7 +186,7 @@ namespace Talsalia.UI
             try
             {
                 // e.Result throws if the download failed or was cancelled; the outer catch then
-                // logs the message and shows nothing to the user.
+                // logs the message and tells the user the server could not be reached.
                 string resultat = Krypto.AES_decrypt(e.Result);
 
 
@@ -201,9 +203,7 @@ namespace Talsalia.UI
 
                         if (answer2 == i18n.Tekst("TAKE_PHOTO"))
                         {
-                            // The take-photo path also asks for photo-library permission, not the
-                            // camera permission.
-                            var cameraStatus = await Permissions.RequestAsync<Permissions.Photos>();
+                            var cameraStatus = await Permissions.RequestAsync<Permissions.Camera>();
 
                             if (cameraStatus == PermissionStatus.Granted)
                             {
@@ -231,10 +231,9 @@ namespace Talsalia.UI
 
                                     LasteIndikator.SkjulIndikator();
 
-                                   // The plate is read from the entry again here, so it is
-                                   // whatever the field holds now, not necessarily the text that
-                                   // was searched.
-                                   FramskrittsbarSivil sivil = new FramskrittsbarSivil(file, ferdigLastetOppBilde, "/upload_sivilbil.php", regnrsok.Text);
+                                   // The plate is the one that was searched, whatever the field
+                                   // holds now.
+                                   FramskrittsbarSivil sivil = new FramskrittsbarSivil(file, ferdigLastetOppBilde, "/upload_sivilbil.php", sokt_regnr);
 
                                     // The popup does the upload and calls ferdigLastetOppBilde
                                     // when it is done.
@@ -283,7 +282,7 @@ namespace Talsalia.UI
 
                                     PKDebugger.ConsoleOutput("[SIVILSØK] (!!!) Åpner framskrittsbar ! (eller prlver)");
 
-                                    FramskrittsbarSivil sivil = new FramskrittsbarSivil(file, ferdigLastetOppBilde, "/upload_sivilbil.php", regnrsok.Text);
+                                    FramskrittsbarSivil sivil = new FramskrittsbarSivil(file, ferdigLastetOppBilde, "/upload_sivilbil.php", sokt_regnr);
 
 
                                     await PopupNavigation.Instance.PushAsync(sivil);
@@ -322,7 +321,7 @@ namespace Talsalia.UI
                     SivilbilerVisFylkeData.ClearAllU();
 
                     // The record needs at least nine fields (indexes 0 to 8); a shorter reply
-                    // throws IndexOutOfRangeException, which the outer catch logs.
+                    // throws IndexOutOfRangeException, which the outer catch logs and reports.
                     string[] split = resultat.Split('|');
 
                     string test = split[0];
@@ -359,6 +358,7 @@ namespace Talsalia.UI
             {
                 LasteIndikator.SkjulIndikator();
                 Console.WriteLine("Problemer med å hente ut sivilbilsøk: " + ex.Message);
+                UserDialogs.Instance.Alert(i18n.Tekst("CANNOT_CONNECT_TO_SERVER"));
             }
         }
     }

@@ -65,6 +65,7 @@ namespace Talsalia.UI
 					punkt_2,
 					punkt_3,
 					punkt_4,
+					punkt_5,
 				}
 			};
 			var FRM_container = new Frame { CornerRadius = 10, Opacity = Globals.BackroundOpacity, HasShadow = false, BackgroundColor = Globals.BakgrunnsFarge, Content=toptip_label};

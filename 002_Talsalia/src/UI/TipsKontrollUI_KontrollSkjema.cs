@@ -53,9 +53,10 @@ namespace Talsalia.UI
                     if (cameraStatus == PermissionStatus.Granted)
                     {
                         LasteIndikator.VisIndikator(i18n.Tekst("SAVING_IMAGE"));
-                        // If the user cancels the camera, the result is null, and reading Path
-                        // throws; the catch below then only hides the loading indicator.
-                        KontrollBildeFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions());
+                        // If the user cancels the camera, the result is null and the previous photo,
+                        // if any, stays; with none, reading Path throws and the catch below only
+                        // hides the loading indicator.
+                        KontrollBildeFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions()) ?? KontrollBildeFile;
                         bildefilnavn = System.IO.Path.GetFileName(KontrollBildeFile.Path);
                         PKDebugger.ConsoleOutput("[BILDEFILNAVN_CAM] " + bildefilnavn);
                         photo_ok_img.IsVisible = true;
@@ -83,9 +84,9 @@ namespace Talsalia.UI
                     var photoStatus = await Permissions.RequestAsync<Permissions.Photos>();
                     if (photoStatus == PermissionStatus.Granted)
                     {
-                        // Cancelling the library picker ends in the catch in the same way, leaving
-                        // the previous photo, if any, in place.
-                        KontrollBildeFile = await CrossMedia.Current.PickPhotoAsync();
+                        // Cancelling the library picker keeps the previous photo in the same way, or
+                        // ends in the catch when there is none.
+                        KontrollBildeFile = await CrossMedia.Current.PickPhotoAsync() ?? KontrollBildeFile;
                         bildefilnavn = System.IO.Path.GetFileName(KontrollBildeFile.Path);
                         PKDebugger.ConsoleOutput("[BILDEFILNAVN_LIB] " + bildefilnavn);
                         photo_ok_img.IsVisible = true;
@@ -273,7 +274,7 @@ namespace Talsalia.UI
         /// </summary>
         private async void uploadKontrollImgDone(object sender, UploadFileCompletedEventArgs e)
         {
-            LasteIndikator.VisIndikator("REGISTERING_CHECKPOINT");
+            LasteIndikator.VisIndikator(i18n.Tekst("REGISTERING_CHECKPOINT"));
             ServerKommunikasjon serverReq = new ServerKommunikasjon();
             // The map centre at the moment the upload finishes is sent as the checkpoint position,
             // so moving the map while the progress popup is open changes the reported spot; the

@@ -25,10 +25,10 @@ namespace Talsalia.UI
         }
 
         /// <summary>
-        /// Pops every open popup, not just this one. async void means callers continue before the
-        /// pop finishes and any exception is not observed by them.
+        /// Pops every open popup, not just this one. Callers that do not await it continue before
+        /// the pop finishes and do not observe its exceptions.
         /// </summary>
-        private async void CloseAllPopup()
+        private async Task CloseAllPopup()
         {
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync();
         }
@@ -184,12 +184,11 @@ namespace Talsalia.UI
         }
 
         /// <summary>
-        /// The close is started but not awaited, so Focus runs while the popups may still be
-        /// showing.
+        /// The close is awaited, so Focus runs once the popups are gone.
         /// </summary>
-        private void OnCloseButtonTapped(object sender, EventArgs e)
+        private async void OnCloseButtonTapped(object sender, EventArgs e)
         {
-            CloseAllPopup();
+            await CloseAllPopup();
             _skjeamet.kontroll_melding.Focus();
         }
 

@@ -77,9 +77,7 @@ namespace Talsalia.UI
                 i18n.Tekst("TAKE_PHOTO"));
             if (action == i18n.Tekst("TAKE_PHOTO"))
             {
-                    // The camera path asks for the Photos permission, not Camera, so the alert
-                    // below fires when photo access is refused.
-                    var cameraStatus = await Permissions.RequestAsync<Permissions.Photos>();
+                    var cameraStatus = await Permissions.RequestAsync<Permissions.Camera>();
                     if (cameraStatus == PermissionStatus.Granted) // hvis ja...
                     {
                         try
@@ -106,6 +104,7 @@ namespace Talsalia.UI
                         {
 
                             LasteIndikator.SkjulIndikator();
+                            UserDialogs.Instance.Alert(i18n.Tekst("COULD_NOT_UPLOAD_IMAGE"), null, null);
 
                         }
 
@@ -141,6 +140,7 @@ namespace Talsalia.UI
                         {
 
                             LasteIndikator.SkjulIndikator();
+                            UserDialogs.Instance.Alert(i18n.Tekst("COULD_NOT_UPLOAD_IMAGE"), null, null);
 
                         }
                     }

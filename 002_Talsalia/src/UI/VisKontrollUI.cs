@@ -447,6 +447,18 @@ namespace Talsalia.UI
             base.OnDisappearing();
         }
 
+        /// <summary>
+        /// Attaches the handler again when the page comes back, e.g. from the comments page; the
+        /// removal first keeps the constructor's handler from being attached twice.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            Compass.ReadingChanged -= Compass_ReadingChanged;
+            Compass.ReadingChanged += Compass_ReadingChanged;
+
+            base.OnAppearing();
+        }
+
 
         /// <summary>
         /// Every compass reading recomputes both the distance and the arrow.
@@ -536,7 +548,7 @@ namespace Talsalia.UI
         #region Kontroll avsluttet funksjon
         private async void kontrollAvsluttetFunc()
         {
-            var answer = await DisplayAlert(i18n.Tekst("WAIT"), i18n.Tekst("ARE_YOU_SURE_YOU_HAVE_SPOTTED_THIS_CHECKPOINT"), i18n.Tekst("YES"), i18n.Tekst("OOOPS"));
+            var answer = await DisplayAlert(i18n.Tekst("WAIT"), i18n.Tekst("ARE_YOU_SURE_THE_CHECKPOINT_HAS_ENDED"), i18n.Tekst("YES"), i18n.Tekst("OOOPS"));
             if (answer)
             {
                 var serverKommunikasjon = new ServerKommunikasjon();

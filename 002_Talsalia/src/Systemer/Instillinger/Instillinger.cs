@@ -35,8 +35,7 @@ namespace Talsalia.Systemer.Instillinger
                 Globals.sms_varsling = Convert.ToBoolean(message.Split('|')[1]);
                 Globals.push_varsling = Convert.ToBoolean(message.Split('|')[0]);
                 Globals.gps_radius = Convert.ToInt16(message.Split('|')[2]);
-                // Int16 overflows above 32767 points, which throws and lands in the catch.
-                Globals.DinePoeng = Convert.ToInt16(message.Split('|')[3]);
+                Globals.DinePoeng = Convert.ToInt32(message.Split('|')[3]);
 
                 tmpVerktoy.smsOnOff.On = Globals.sms_varsling;
                 tmpVerktoy.pushOnOff.On = Globals.push_varsling;

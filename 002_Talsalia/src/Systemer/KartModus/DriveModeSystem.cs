@@ -200,9 +200,8 @@ namespace Talsalia.Systemer.KartModus
                         _drivemodeUI.locationDesc.Text = _closest_pin.Address;
                         UpdateHeadingNeedle();
 
-						// This value is already known to be below 1, so it is always below 200.
-						// Within this branch, every near checkpoint counts as being in the zone.
-						if (avstandskontroll < 200)
+						// The zone is the last 200 m before the checkpoint.
+						if (GPS_Systemet.AvstandFraKontroll(_closest_pin.Position.Latitude, _closest_pin.Position.Longitude, 'M') < 200)
   							_is_close_to_cp = true;
 						else
 							_is_close_to_cp = false;
@@ -405,9 +404,13 @@ namespace Talsalia.Systemer.KartModus
         private static void Kart_modus_demo_Elapsed(object sender, EventArgs e)
         {
             kart_modus_demo.Enabled = false;
-            DeviceDisplay.KeepScreenOn = false;
-            UserDialogs.Instance.Alert(i18n.Tekst("MAP_MODE_DEMO_HAS_ENDED"));
-            stopKartModus();
+            // The timer fires on a pool thread, and stopping changes the page.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+            {
+                DeviceDisplay.KeepScreenOn = false;
+                UserDialogs.Instance.Alert(i18n.Tekst("MAP_MODE_DEMO_HAS_ENDED"));
+                stopKartModus();
+            });
         }
 
         // skjerminteraksjon

@@ -10,11 +10,11 @@ namespace Talsalia.Systemer.RegBruker
     /// </summary>
     public class Registrer
     {
-        int telefon, landskode;
-        string passord;
+        int landskode;
+        string telefon, passord;
         RegisterUI side;
 
-        public void RegistrerBruker(int telefon, string passord, int landskode, string navn, RegisterUI side)
+        public void RegistrerBruker(string telefon, string passord, int landskode, string navn, RegisterUI side)
         {
             this.telefon = telefon;
             this.passord = passord;
@@ -34,7 +34,7 @@ namespace Talsalia.Systemer.RegBruker
                 string[] svar = Krypto.AES_decrypt(e.Result).Split('|');
                 if (svar[0] == "REG_OK")
                 {
-                    Globals.TelNummer = telefon.ToString();
+                    Globals.TelNummer = telefon;
                     Globals.Passord = passord;
                     Globals.RetningsKode = landskode.ToString();
                     await side.Navigation.PushAsync(new AktiveringsMeldingUI(svar[1], landskode.ToString()));

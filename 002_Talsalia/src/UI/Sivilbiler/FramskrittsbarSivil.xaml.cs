@@ -90,9 +90,10 @@ namespace Talsalia.UI.Sivilbiler
         private async void Client_UploadFileCompleted(object sender, UploadFileCompletedEventArgs e)
         {
             PKDebugger.ConsoleOutput("(***) FILEN AV SIVIL BLE LASTET OPP!!");
-            progressBar.Progress = 1;
+            // A transfer that failed after it started arrives here with e.Error set.
+            progressBar.Progress = e.Error == null ? 1 : 0;
 
-            await DisplayAlert("OK", i18n.Tekst("THANKS_FOR_SUBMITTING_CAR"), "Ok");
+            await DisplayAlert("OK", i18n.Tekst(e.Error == null ? "THANKS_FOR_SUBMITTING_CAR" : "COULD_NOT_UPLOAD_IMAGE"), "Ok");
             CloseAllPopup();
         }
 
