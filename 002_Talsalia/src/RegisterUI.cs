@@ -239,7 +239,7 @@ namespace Talsalia
                 // is caught below, while letters or numbers beyond long range throw and are
                 // reported through the catch as "Msg: ...". The number is sent as typed, so a
                 // leading zero stays.
-                long login = Convert.ToInt64(this.login_field.Text);
+                Convert.ToInt64(this.login_field.Text);
                 // This comparison comes first, so two empty fields count as a match and then fall
                 // through to the null check.
                 if (password != repeaded_pwd_field)

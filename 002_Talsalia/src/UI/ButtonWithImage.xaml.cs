@@ -15,7 +15,6 @@ namespace Talsalia.UI
         }
 
         public static BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(ButtonWithImage), "", propertyChanged: OnTextChanged);
-        private string _text;
         public string Text
         {
             get { return (string)GetValue(TextProperty); }
@@ -25,8 +24,6 @@ namespace Talsalia.UI
         public static BindableProperty ImageSourceProperty
             = BindableProperty.Create("ImageSource", typeof(string), typeof(ButtonWithImage), "",
                 propertyChanged: OnImagesourceChanged);
-
-        private string _imagesource;
 
         public string ImageSource
         {
